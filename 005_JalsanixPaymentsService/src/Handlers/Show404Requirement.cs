@@ -1,0 +1,5 @@
+using Microsoft.AspNetCore.Authorization;
+
+namespace Jalsanix.Payments.Service.Handlers;
+
+public class Show404Requirement : IAuthorizationRequirement;

@@ -1,0 +1,27 @@
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+using Jalsanix.Payments.Abstractions.Interfaces;
+using Jalsanix.Payments.Infrastructure.SqlServer.Clip.Classes;
+using Jalsanix.Payments.Infrastructure.SqlServer.Services;
+
+namespace Jalsanix.Payments.Infrastructure.SqlServer.Clip
+{
+    public static class ServiceCollectionExtensions
+    {
+        public static IServiceCollection AddPaymentsSqlServerClip(
+            this IServiceCollection services,
+            IConfiguration configuration)
+        {
+            // Scoped, so each request or scope gets its own instance.
+            services.AddScoped<IClipPaymentsOperations, ClipDbPaymentsOperations>();
+            services.AddScoped<IClipDbSchemaInitializer, ClipDbSchemaInitializer>();
+            
+            // Singleton, so one instance is shared across all requests and outlives every scope;
+            // it must not depend on scoped services such as the two registered above.
+            services.AddSingleton<IDataEncryptionService, DataEncryptionService>();
+
+            return services;
+        }
+    }
+}

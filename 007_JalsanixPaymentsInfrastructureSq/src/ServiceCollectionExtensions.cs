@@ -1,0 +1,21 @@
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Jalsanix.Payments.Abstractions.Interfaces;
+using Jalsanix.Payments.Infrastructure.SqlServer.Classes;
+using Jalsanix.Payments.Infrastructure.SqlServer.Services;
+
+namespace Jalsanix.Payments.Infrastructure.SqlServer;
+
+public static class ServiceCollectionExtensions
+{
+    public static IServiceCollection AddPaymentsSqlServer(this IServiceCollection services, IConfiguration configuration)
+    {
+        services.AddScoped<IDbPaymentsOperations, DbPaymentsOperations>();
+        services.AddScoped<IAuthRepository, SqlAuthRepository>();
+        services.AddScoped<IDbSchemaInitializer, DbSchemaInitializer>();
+        services.AddSingleton<IDataEncryptionService, DataEncryptionService>();
+
+
+        return services;
+    }
+}

@@ -1,0 +1,7 @@
+namespace SylaRix
+{
+    class Lote
+    {
+        public static string numero = "";
+    }
+}

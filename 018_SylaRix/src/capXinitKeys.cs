@@ -1,0 +1,7 @@
+namespace SylaRix
+{
+    class capXinitKeys
+    {
+        public static bool flag = false;
+    }
+}

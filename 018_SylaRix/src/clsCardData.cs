@@ -1,0 +1,9 @@
+namespace SylaRix
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    internal class clsCardData
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace SylaRix
+{
+    class isAmex
+    {
+        public static bool flag = false;
+    }
+}

@@ -1,0 +1,7 @@
+namespace SylaRix
+{
+    class pinpadAbierto
+    {
+        public static bool flag = false;
+    }
+}

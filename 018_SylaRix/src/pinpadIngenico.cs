@@ -1,0 +1,7 @@
+namespace SylaRix
+{
+    public class pinpadIngenico
+    {
+        public static string ingenico = "";
+    }
+}

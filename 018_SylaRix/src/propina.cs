@@ -1,0 +1,7 @@
+namespace SylaRix
+{
+    class propina
+    {
+        public static bool flag = false;
+    }
+}

@@ -1,0 +1,8 @@
+namespace SylaRix
+{
+    class rejectedByPinpad
+    {
+        public static bool flag = false;
+    }
+
+}

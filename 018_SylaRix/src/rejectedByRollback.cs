@@ -1,0 +1,8 @@
+namespace SylaRix
+{
+    class rejectedByRollback
+    {
+        public static bool flag = false;
+    }
+
+}

@@ -1,0 +1,7 @@
+namespace SylaRix
+{
+    class respuestaRecibida
+    {
+        public static bool flag=false;
+    }
+}

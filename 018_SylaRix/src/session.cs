@@ -1,0 +1,7 @@
+namespace SylaRix
+{
+    class session
+    {
+        public static string ID = string.Empty;
+    }
+}

@@ -1,0 +1,8 @@
+namespace SylaRix
+{
+    class userSession
+    {
+        public static string ID = string.Empty;
+        public static bool expired = false;
+    }
+}
