@@ -1277,8 +1277,8 @@ namespace IngenicoPCLPinPad.Pinpad
                     string respCC4 = "";
                     if ((B5.Length > 0) && (B6.Length > 0))
                     {
-                        // This frame decides only the LRC, and that value is discarded. B5 and B6
-                        // are not passed to icm.CC4, which receives Q8 and Q9 instead.
+                        // This frame decides only the LRC, and that value is discarded; icm.CC4
+                        // builds the same CC4 + resp + B5 + B6 request.
                         respCC4 = "CC4" + resp + B5 + B6 + ETX;
                     }
                     else
@@ -1305,7 +1305,7 @@ namespace IngenicoPCLPinPad.Pinpad
 
                     try
                     {
-                        if (!icm.CC4(settingIpPinpad, resp, out tramaFin, out statusMessage, Q8, Q9, timeout))
+                        if (!icm.CC4(settingIpPinpad, resp, out tramaFin, out statusMessage, B5, B6, timeout))
                         {
                             tramaFin = string.Empty;
                         }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using PinpadData;
 using System.Windows.Forms;
 using System.IO.Ports;
 using Pinpad.Properties;
@@ -108,6 +107,12 @@ namespace Pinpad
 
 	}
 
-
-
+    /// <summary>
+    /// Source interface named by [ComSourceInterfaces] on Pinpad; the class declares no events.
+    /// </summary>
+    [ComVisible(true)]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface ComPinpadDllEvents
+    {
+    }
 }

@@ -39,7 +39,37 @@ namespace IcmPcl.TicketUtilities
         TRANSNUMBER, 
         TRANSRESULT, 
         TSI, 
-        TVR
+        TVR,
+        // Field names of the ticket pairs SylaRix builds (funcionesPinpad.createTicketPairs).
+        AFFILICATION,
+        AGREEMENT,
+        AMOUNT,
+        APPLET_VER,
+        APP_LABEL,
+        AUTH_CODE,
+        BAT_NUMBER,
+        BRANCH,
+        CARDHOLDER_NAME,
+        CARD_EXPIRATION,
+        CARD_HOLDER,
+        CONCEPT,
+        CONFIGURATION,
+        CONFIG_COUNTERS,
+        COPY_TYPE,
+        CURRENCY,
+        CURRENCY_CODE,
+        EVVATO_OPERATION,
+        EVVATO_SERVICE,
+        HEADER,
+        HOST_MESSAGE,
+        HOST_REFERENCE,
+        INTERNAL_TRANSACTION_ID,
+        LANGUAGE,
+        OFFLINE,
+        READ_MODE,
+        TICKET_VERSION,
+        TRANSACTION_ID,
+        TRANSACTION_RESULT
     }
 
     /// <summary>
