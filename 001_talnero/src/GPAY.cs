@@ -308,8 +308,8 @@ namespace talnero
             XmlDocument xDoc = new XmlDocument();
             xDoc.XmlResolver = null;
             string executionFolder= Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\caltaZo";
-            int position = Assembly.GetEntryAssembly().Location.LastIndexOf("\\");
-            executionFolder = Assembly.GetEntryAssembly().Location.Substring(0, position);
+            // Sin ensamblado de entrada (COM, hosts de pruebas) se usa la carpeta de inicio.
+            executionFolder = Assembly.GetEntryAssembly() != null ? Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) : filesPath;
             string xmlValue;
             DecryptFile(executionFolder + "\\AppConfigEncryp.xml", executionFolder + "\\AppConfig.xml");
             xDoc.Load(executionFolder + "\\AppConfig.xml");
@@ -676,6 +676,11 @@ namespace talnero
             RijndaelManaged provider = null;
             CryptoStream cStream = null;
             FileStream fsOut = null;
+            if (eventLog == null)
+            {
+                eventLog = new EventLog();
+                eventLog.Source = "caltaZoService";
+            }
 
             try
             {

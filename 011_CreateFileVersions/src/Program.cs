@@ -25,13 +25,18 @@ namespace CreateFileVersions {
         static List<String> extra2 = new List<string>();
         static List<String> extra3 = new List<string>();
         static List<String> StunnelData = new List<string>();
+        /// <summary>
+        /// The folder this program runs from: 015 downloads it into the relay's folder, runs it there
+        /// and reads versionFile.v back from that folder.
+        /// </summary>
+        static string rootFolder;
 
         /// <summary>
         /// The main entry point for the application.
         /// </summary>
         [STAThread]
         static void Main() {
-            string rootFolder = @"C:/ExampleVendor/RelaySinPantallas/";
+            rootFolder = Application.StartupPath + "/";
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             // Both manifests are deleted first because the output is written with AppendAllText,
@@ -75,9 +80,9 @@ namespace CreateFileVersions {
         public static void addFolder(DirectoryInfo dInfo)
         {
             var files = dInfo.GetFiles();
-            // The path is rebuilt from the fixed root plus the folder name, which matches the real
+            // The path is rebuilt from the root plus the folder name, which matches the real
             // location only for direct children of the root.
-            var src = "C:/ExampleVendor/RelaySinPantallas/" + dInfo.Name + @"\";
+            var src = rootFolder + dInfo.Name + @"\";
 
             addFile(files, src);
 

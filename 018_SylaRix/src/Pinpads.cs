@@ -1,7 +1,4 @@
 using System.Windows.Forms;
-using Ingenico.iUP250;
-using Ingenico.Iuc150;
-using Ingenico.Iuc100;
 
 namespace SylaRix
 {

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Net.NetworkInformation;
-using Genfun;
+using genFunctions;
 
 namespace SylaRix
 {

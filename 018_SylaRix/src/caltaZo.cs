@@ -8,7 +8,11 @@ namespace SylaRix
     /// Clase Caltazo
     /// <para>Definicióon de las operaciones de punto de venta.</para> 
     /// </summary>
-    public class Caltazo
+    [System.Runtime.InteropServices.ComVisible(true)]
+    [System.Runtime.InteropServices.Guid("6F1D2C3B-8A4E-4F5D-B7C9-2E1A0D3F4B85")]
+    [System.Runtime.InteropServices.ProgId("SylaRix.Caltazo")]
+    [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
+    public class Caltazo : ComSylaRix
     {
         /// <summary>
         /// Source name that LogEvent and the exception handlers write to in the Windows event log.
@@ -2842,6 +2846,26 @@ namespace SylaRix
         {
             // Takes every setting from the request object instead of separate strings.
             return Transinpinpad.opupdateconfiguracion(requestValues);
+        }
+
+        /// <summary>
+        /// Forma COM sin parámetros: inicio de llaves con la configuración guardada.
+        /// </summary>
+        string ComSylaRix.opcpiniciallave()
+        {
+            trnRequestValues requestValues = new trnRequestValues();
+            opgetconfiguracion(requestValues);
+            return opcpiniciallave(requestValues);
+        }
+
+        /// <summary>
+        /// Forma COM sin parámetros: vuelve a guardar la configuración guardada y la regresa.
+        /// </summary>
+        string ComSylaRix.opspupdateconf()
+        {
+            trnRequestValues requestValues = new trnRequestValues();
+            opgetconfiguracion(requestValues);
+            return opspupdateconf(requestValues);
         }
     }
 }

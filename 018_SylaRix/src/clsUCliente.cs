@@ -1258,6 +1258,11 @@ namespace SylaRix
             CryptoStream cryptoreader = null;
             FileStream outputFileStream = null;
             AesCryptoServiceProvider algorithm = null;
+            if (eventLog == null)
+            {
+                eventLog = new System.Diagnostics.EventLog();
+                eventLog.Source = "caltaZoService";
+            }
 
             try
             {
@@ -1289,8 +1294,7 @@ namespace SylaRix
                 }
                 else
                 {
-                    // eventLog is assigned only in EncryptFile, so this line and the catch
-                    // handlers throw NullReferenceException if no encrypt has run yet.
+                    // eventLog is created above when no encrypt has run yet.
                     eventLog.WriteEntry("Error de contraseña del archivo de configuracion", EventLogEntryType.Error);
                 }
                 if (outputFileStream != null)

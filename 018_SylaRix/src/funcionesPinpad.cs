@@ -22,7 +22,7 @@ namespace SylaRix
 
         #region Propiedades
 
-        public enum transacciones : int { login = 1 , keyInit = 2 , venta = 4 , sessionControl = 5, MerchandiseReturn = 6 , cancelation = 7, adjustCheckout = 8, checkIn = 9, checkinCancelation = 10 , checkOut = 11, checkOutExpress = 12 , reAuthorization = 13, rePrint=14, adjustTip=15, cambioCuarto=16, CancelCheckIn=17, VentaManual =18, VentaOffline=19,depositoAdelantado=20,noShow=21,checkinOffline = 22,cambioTurno = 23,getKey = 24, setKey = 25, debitCheck = 26, retiro = 27, DepositoTarjeta = 28, depositoCheques = 29, getVoucher = 30,cambioPassword = 31, ventaYellow = 32, ventaCAB = 33, servicios = 34, reverseControl = 35};
+        public enum transacciones : int { noDefinida = 0, login = 1 , keyInit = 2 , venta = 4 , sessionControl = 5, MerchandiseReturn = 6 , cancelation = 7, adjustCheckout = 8, checkIn = 9, checkinCancelation = 10 , checkOut = 11, checkOutExpress = 12 , reAuthorization = 13, rePrint=14, adjustTip=15, cambioCuarto=16, CancelCheckIn=17, VentaManual =18, VentaOffline=19,depositoAdelantado=20,noShow=21,checkinOffline = 22,cambioTurno = 23,getKey = 24, setKey = 25, debitCheck = 26, retiro = 27, DepositoTarjeta = 28, depositoCheques = 29, getVoucher = 30,cambioPassword = 31, ventaYellow = 32, ventaCAB = 33, servicios = 34, reverseControl = 35};
         public enum sessionOperation : int { open = 1, commit = 2, rollback = 3 };
         public enum perfilesNoManual : int
         {
@@ -695,8 +695,9 @@ namespace SylaRix
             
             if (ex is ArgumentException || (ex.InnerException is ArgumentException))
             {
-                ArgumentException archEx = (ArgumentException)ex;
-                _errMessage.sError = archEx.Message.Substring(0, archEx.Message.IndexOf("\r\n"));
+                ArgumentException archEx = ex as ArgumentException ?? (ArgumentException)ex.InnerException;
+                // Primera línea del mensaje (sin "Parameter name"); el salto de línea es \r\n o \n según el sistema.
+                _errMessage.sError = archEx.Message.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None)[0];
                 _errMessage.iError = -2;
                 _errMessage.iTipo = 2;
                 if (pinpadAbierto.flag)

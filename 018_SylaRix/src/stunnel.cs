@@ -1,4 +1,3 @@
-using Pinpad.Data;
 using Pinpad;
 using System.Windows.Forms;
 using System.IO;

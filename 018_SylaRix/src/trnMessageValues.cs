@@ -18,6 +18,7 @@ namespace SylaRix
         [Flags]
         public enum camposTRN : ulong
         {
+            TRN_SIGNED = 0,//Valor inicial, antes de definir los campos de la transaccion
             trn_internal_mer_id = (1 << 0),
             usr_id = (1 << 1),
             trn_internal_ter_id = (1 << 2),
