@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Jalsanix.Payments.Abstractions.Interfaces;
 using Jalsanix.Payments.Infrastructure.SqlServer.Classes;
 using Jalsanix.Payments.Infrastructure.SqlServer.Services;
@@ -12,7 +13,8 @@ public static class ServiceCollectionExtensions
     {
         services.AddScoped<IDbPaymentsOperations, DbPaymentsOperations>();
         services.AddScoped<IAuthRepository, SqlAuthRepository>();
-        services.AddScoped<IDbSchemaInitializer, DbSchemaInitializer>();
+        // TryAdd: 006 (AddClipInfrastructureDapper) puts its own initializer, which also brings up clip, in its place.
+        services.TryAddScoped<IDbSchemaInitializer, DbSchemaInitializer>();
         services.AddSingleton<IDataEncryptionService, DataEncryptionService>();
 
 

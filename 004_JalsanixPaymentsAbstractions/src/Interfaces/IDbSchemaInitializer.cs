@@ -9,4 +9,8 @@ public interface IDbSchemaInitializer
     /// </summary>
     Task<bool> EnsurePaymentsDatabaseAsync();
     Task<bool> EnsureAuthDatabaseAsync();
+    /// <summary>
+    /// Startup entry point: both databases, payments first.
+    /// </summary>
+    Task<bool> InitializeAsync();
 }

@@ -9,5 +9,13 @@ public enum AuthFailReason
     NotFound,
     Inactive,
     Locked,
-    BadPassword
+    BadPassword,
+
+    // Nombres con que el servicio (AuthService, AuthController) se refiere a los mismos motivos.
+    NoUser = NotFound,
+    InvalidCredentials = NotFound,
+    UserInactive = Inactive,
+    UserLocked = Locked,
+    WrongPassword = BadPassword,
+    BadPass = BadPassword
 }

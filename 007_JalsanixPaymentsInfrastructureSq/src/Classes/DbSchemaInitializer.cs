@@ -18,6 +18,8 @@ public class DbSchemaInitializer(ILogger<DbSchemaInitializer> logger, IConfigura
     private readonly ILogger<DbSchemaInitializer> _logger = logger;
     private readonly IConfiguration _configuration = configuration;
 
+    public async Task<bool> InitializeAsync() => await EnsurePaymentsDatabaseAsync() && await EnsureAuthDatabaseAsync();
+
     public async Task<bool> EnsurePaymentsDatabaseAsync()
     {
         try
