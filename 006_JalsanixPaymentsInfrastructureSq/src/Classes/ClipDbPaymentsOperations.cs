@@ -787,13 +787,13 @@ namespace Jalsanix.Payments.Infrastructure.SqlServer.Clip.Classes
                 await using var conn = CreateConnection();
                 await conn.OpenAsync();
 
-                // Every open row created more than timeoutSeconds ago gets status 4 with the
+                // Every open row created more than timeoutSeconds ago gets status 400 with the
                 // reason 'System Timeout', no matter which terminal owns it. For example, with 180
                 // the cutoff is now minus 3 minutes, so a row created 181 seconds ago is closed. A
                 // zero or negative value moves the cutoff to now or later, which closes every open
                 // row.
                 const string sql = @"UPDATE clip.ClipTransaction
-                        SET Status = 4, StatusReason = 'System Timeout', CompletedAtUtc = sysutcdatetime(), UpdatedAtUtc = sysutcdatetime()
+                        SET Status = 400, StatusReason = 'System Timeout', CompletedAtUtc = sysutcdatetime(), UpdatedAtUtc = sysutcdatetime()
                         WHERE Status IN (0, 10, 20, 30)
                         AND CreatedAtUtc < DATEADD(SECOND, -@TimeoutSeconds, SYSUTCDATETIME())";
 

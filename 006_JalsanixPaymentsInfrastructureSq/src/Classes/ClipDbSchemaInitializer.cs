@@ -3,19 +3,33 @@ using System.Text.RegularExpressions;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
+using Jalsanix.Payments.Abstractions.Interfaces;
+using Jalsanix.Payments.Infrastructure.SqlServer.Classes;
 
 namespace Jalsanix.Payments.Infrastructure.SqlServer.Clip.Classes;
 
-public class ClipDbSchemaInitializer : IClipDbSchemaInitializer
+/// <summary>
+/// Also the service's IDbSchemaInitializer: the payments and auth databases (007) come first,
+/// since the clip tables reference pay.Provider and pay.Terminal, then the clip scripts.
+/// </summary>
+public class ClipDbSchemaInitializer : IClipDbSchemaInitializer, IDbSchemaInitializer
 {
     private readonly ILogger<ClipDbSchemaInitializer> _logger;
     private readonly IConfiguration _configuration;
+    private readonly DbSchemaInitializer _paymentsInitializer;
 
-    public ClipDbSchemaInitializer(ILogger<ClipDbSchemaInitializer> logger, IConfiguration configuration)
+    public ClipDbSchemaInitializer(ILogger<ClipDbSchemaInitializer> logger, IConfiguration configuration, DbSchemaInitializer paymentsInitializer)
     {
         _logger = logger;
         _configuration = configuration;
+        _paymentsInitializer = paymentsInitializer;
     }
+
+    public Task<bool> EnsurePaymentsDatabaseAsync() => _paymentsInitializer.EnsurePaymentsDatabaseAsync();
+
+    public Task<bool> EnsureAuthDatabaseAsync() => _paymentsInitializer.EnsureAuthDatabaseAsync();
+
+    public async Task<bool> InitializeAsync() => await _paymentsInitializer.InitializeAsync() && await EnsureClipDatabaseAsync();
 
     /// <summary>
     /// Returns true once all pending scripts are applied; on any failure logs and rethrows, so

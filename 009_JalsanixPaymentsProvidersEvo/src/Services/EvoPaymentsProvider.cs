@@ -63,6 +63,7 @@ namespace Jalsanix.Payments.Providers.Evo.Services
                 Reference1 = ref1,
                 Reference2 = ref2,
                 ProviderTxnId = null,
+                CreatedAtUtc = DateTime.UtcNow,
                 SaleDate = saleDate
             };
 
@@ -98,7 +99,7 @@ namespace Jalsanix.Payments.Providers.Evo.Services
 
             if (paymentId != Guid.Empty)
             {
-                int status = response.trn_internal_respcode == -1 ? 1 : (response.trn_internal_respcode == 6 ? 4 : 2);
+                int status = response.trn_internal_respcode == -1 ? (int)PaymentStatus.Approved : (response.trn_internal_respcode == 6 ? (int)PaymentStatus.Canceled : (int)PaymentStatus.Declined);
                 string statusReason = response.trn_msg_host;
                 if (response.trn_internal_respcode != -1)
                 {
@@ -110,7 +111,7 @@ namespace Jalsanix.Payments.Providers.Evo.Services
 
             if (attemptId != Guid.Empty)
             {
-                int attemptStatus = response.trn_internal_respcode == -1 ? 1 : (response.trn_internal_respcode == 6 ? 4 : 2);
+                int attemptStatus = response.trn_internal_respcode == -1 ? (int)PaymentStatus.Approved : (response.trn_internal_respcode == 6 ? (int)PaymentStatus.Canceled : (int)PaymentStatus.Declined);
                 await _db.UpdatePaymentAttemptResultAsync(attemptId, attemptStatus, DateTime.UtcNow, response.trn_string_respuesta);
             }
 
@@ -167,7 +168,7 @@ namespace Jalsanix.Payments.Providers.Evo.Services
                 return new EvoPaymentAsyncResponse
                 {
                     PaymentId = existing.PaymentId,
-                    Status = existing.Status == 0 ? "Pending" : (existing.Status == 1 ? "Approved" : "Completed"),
+                    Status = existing.Status == 0 ? "Pending" : (existing.Status == (int)PaymentStatus.Approved ? "Approved" : "Completed"),
                     PollUrl = $"/api/v1/payments/{existing.PaymentId}",
                     ExpiresAt = existing.ExpiresAtUtc ?? now.AddSeconds(120),
                     AlreadyCompleted = existing.Status != 0
@@ -286,7 +287,7 @@ namespace Jalsanix.Payments.Providers.Evo.Services
                 await _db.LogEvoTransactionAsync(response, ctaPtr, txn.CashierUserId ?? "0000", 0, 0, txn.AccountNo, paymentId, txn.IsMock, txn.IdempotencyKey, 1, txn.SaleDate);
 
                 // Update Core Transaction
-                int status = response.trn_internal_respcode == -1 ? (int)PaymentStatus.Approved : (response.trn_internal_respcode == 6 ? (int)PaymentStatus.Cancelled : (int)PaymentStatus.Declined);
+                int status = response.trn_internal_respcode == -1 ? (int)PaymentStatus.Approved : (response.trn_internal_respcode == 6 ? (int)PaymentStatus.Canceled : (int)PaymentStatus.Declined);
                 string statusReason = response.trn_msg_host;
                 if (response.trn_internal_respcode != -1)
                 {
@@ -342,7 +343,8 @@ namespace Jalsanix.Payments.Providers.Evo.Services
                     Amount = 0,
                     Currency = "MXN",
                     CashierUserId = cashier,
-                    NoSeguimiento = trackingNumber.ToString()
+                    NoSeguimiento = trackingNumber.ToString(),
+                    CreatedAtUtc = DateTime.UtcNow
                 };
 
                 if (providerId > 0 && terminalId != Guid.Empty)
@@ -381,7 +383,7 @@ namespace Jalsanix.Payments.Providers.Evo.Services
 
             if (paymentId != Guid.Empty)
             {
-                int status = response.trn_internal_respcode == -1 ? (int)PaymentStatus.Approved : (response.trn_internal_respcode == 6 ? (int)PaymentStatus.Cancelled : (int)PaymentStatus.Declined);
+                int status = response.trn_internal_respcode == -1 ? (int)PaymentStatus.Approved : (response.trn_internal_respcode == 6 ? (int)PaymentStatus.Canceled : (int)PaymentStatus.Declined);
                 string statusReason = response.trn_msg_host;
                 if (response.trn_internal_respcode != -1)
                 {
@@ -393,7 +395,7 @@ namespace Jalsanix.Payments.Providers.Evo.Services
 
             if (attemptId != Guid.Empty)
             {
-                int attemptStatus = response.trn_internal_respcode == -1 ? (int)PaymentStatus.Approved : (response.trn_internal_respcode == 6 ? (int)PaymentStatus.Cancelled : (int)PaymentStatus.Declined);
+                int attemptStatus = response.trn_internal_respcode == -1 ? (int)PaymentStatus.Approved : (response.trn_internal_respcode == 6 ? (int)PaymentStatus.Canceled : (int)PaymentStatus.Declined);
                 await _db.UpdatePaymentAttemptResultAsync(attemptId, attemptStatus, DateTime.UtcNow, response.trn_string_respuesta);
             }
 
