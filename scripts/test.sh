@@ -4,4 +4,6 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 bash stubs/SqlServer/start-postgres.sh
 export MONO_IOMAP=all
-dotnet test Enterprise.sln
+# Native card-terminal stand-ins; the LD_PRELOAD shim lets Mono's SerialPort open a pseudo-terminal.
+bash stubs/PinpadTerminal/native/build.sh
+LD_PRELOAD=$PWD/stubs/PinpadTerminal/native/bin/libptyioctl.so dotnet test Enterprise.sln

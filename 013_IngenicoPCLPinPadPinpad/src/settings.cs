@@ -271,15 +271,14 @@ namespace IngenicoPCLPinPad.Pinpad
                     }
 
                     xml.Save(path + "\\" + xmlFile);
-                    EncryptFile(path + "\\" + xmlFile, path + "\\AppConfigEncryp.xml");
                 }
             }
             catch
             {
-                EncryptFile(path + "\\" + xmlFile, path + "\\AppConfigEncryp.xml");
                 result = false;
             }
-            // Encryption runs once more on every path after the try block.
+            // Encrypted once, on every path, after the try block: a second run would find the plain
+            // file gone and truncate AppConfigEncryp.xml.
             EncryptFile(path + "\\" + xmlFile, path + "\\AppConfigEncryp.xml");
 
             return result;

@@ -464,14 +464,14 @@ namespace Pinpad
 							node.InnerText = valor;
 						}
 						xmlDoc.Save(fpath + @"\" + this.xmlFile);
-                    EncryptFile(fpath + @"\" + this.xmlFile, fpath + @"\AppConfigEncryp.xml");
                 }
 			}
 			catch
 			{
-                EncryptFile(fpath + @"\" + this.xmlFile, fpath + @"\AppConfigEncryp.xml");
                 result = false;
 			}
+            // Encrypted once, on every path: a second run would find the plain file gone and
+            // truncate AppConfigEncryp.xml.
             EncryptFile(fpath + @"\" + this.xmlFile, fpath + @"\AppConfigEncryp.xml");
             return result;
             
