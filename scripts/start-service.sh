@@ -12,7 +12,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 ART=${ART:-/tmp/art-service-run}
 DATA=${JALSANIX_DATA:-/tmp/jalsanix-payments}
-mkdir -p "$DATA/logs" "$DATA/updates"
+mkdir -p "$DATA/Logs" "$DATA/updates"
 
 bash scripts/pg-start.sh
 bash stubs/PdvDatabase/create-bdpdv.sh
@@ -31,12 +31,12 @@ trap cleanup EXIT
 port_open() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 
 if ! port_open 30002; then
-  dotnet "$ART/bin/UpdateServer/debug_net10.0/UpdateServer.dll" --urls http://127.0.0.1:30002/ --UpdateRoot "$DATA/updates" > "$DATA/logs/updateserver.out" 2>&1 &
+  dotnet "$ART/bin/UpdateServer/debug_net10.0/UpdateServer.dll" --urls http://127.0.0.1:30002/ --UpdateRoot "$DATA/updates" > "$DATA/Logs/updateserver.out" 2>&1 &
   PIDS+=($!)
 fi
 if [ "$HAS_CLIP" = 1 ]; then
   CLIP_DLL=$(ls "$ART"/bin/ClipApi/debug*/ClipApi.dll | head -1)
-  dotnet "$CLIP_DLL" > "$DATA/logs/clipapi.out" 2>&1 &
+  dotnet "$CLIP_DLL" > "$DATA/Logs/clipapi.out" 2>&1 &
   PIDS+=($!)
 fi
 

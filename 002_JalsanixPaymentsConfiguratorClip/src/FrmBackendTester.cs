@@ -313,16 +313,16 @@ public partial class FrmBackendTester : Form
 
                     LabelStatus.Text = $"Status: {status.Status} (StatusCode: {status.StatusCode}) [Reintentos: {_retryCount}]";
 
-                    // StatusCodes 1 to 5 are treated as final and stop polling; any other code, or
+                    // StatusCodes 100 and above (PaymentStatus results) are final and stop polling; any other code, or
                     // a null status, leaves the timer running and polls again on the next tick.
-                    if (status.StatusCode >= 1 && status.StatusCode <= 5)
+                    if (status.StatusCode >= 100)
                     {
                         TimerPolling.Stop();
                         BtnVenta.Enabled = true;
 
-                        // Only code 1 triggers the metadata update; codes 2 to 5 just report the
+                        // Only code 100 triggers the metadata update; the other final codes just report the
                         // final status.
-                        if (status.StatusCode == 1) // Approved
+                        if (status.StatusCode == 100) // Approved
                         {
                             LabelStatus.Text = "Status: Aprobada. Actualizando metadata...";
                             // A Ptr that does not parse leaves ptr at 0, and that 0 is still sent

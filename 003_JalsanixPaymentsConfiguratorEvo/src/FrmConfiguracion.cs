@@ -634,6 +634,7 @@ public class FrmConfiguracion : Form
     private void BtnLabels_Click(object sender, EventArgs e)
     {
         var form = _serviceProvider.GetRequiredService<FrmLabels>();
+        form.Pos = mPos;
         form.ShowDialog();
     }
 
@@ -1130,6 +1131,7 @@ public class FrmConfiguracion : Form
 
         TxbTimeout.Location = new Point(157, 106);
         TxbTimeout.Name = "TxbTimeout";
+        TxbTimeout.KeyPress += NumericOnly_KeyPress;
         TxbTimeout.Size = new Size(100, 20);
         TxbTimeout.TabIndex = 15;
 
@@ -1208,6 +1210,7 @@ public class FrmConfiguracion : Form
 
         TxbPuerto.Location = new Point(525, 83);
         TxbPuerto.Name = "TxbPuerto";
+        TxbPuerto.KeyPress += NumericOnly_KeyPress;
         TxbPuerto.Size = new Size(49, 20);
         TxbPuerto.TabIndex = 29;
 
@@ -1262,6 +1265,7 @@ public class FrmConfiguracion : Form
 
         TxbSocketPort.Location = new Point(525, 187);
         TxbSocketPort.Name = "TxbSocketPort";
+        TxbSocketPort.KeyPress += NumericOnly_KeyPress;
         TxbSocketPort.Size = new Size(100, 20);
         TxbSocketPort.TabIndex = 37;
 
@@ -1275,6 +1279,7 @@ public class FrmConfiguracion : Form
 
         TxbHTTPPort.Location = new Point(525, 213);
         TxbHTTPPort.Name = "TxbHTTPPort";
+        TxbHTTPPort.KeyPress += NumericOnly_KeyPress;
         TxbHTTPPort.Size = new Size(100, 20);
         TxbHTTPPort.TabIndex = 39;
 
@@ -1288,6 +1293,7 @@ public class FrmConfiguracion : Form
 
         TxbPuerto_2.Location = new Point(208, 348);
         TxbPuerto_2.Name = "TxbPuerto_2";
+        TxbPuerto_2.KeyPress += NumericOnly_KeyPress;
         TxbPuerto_2.Size = new Size(49, 20);
         TxbPuerto_2.TabIndex = 43;
         TxbPuerto_2.Text = "11000";
@@ -1362,6 +1368,7 @@ public class FrmConfiguracion : Form
 
         TxbPuertoUpdate.Location = new Point(525, 265);
         TxbPuertoUpdate.Name = "TxbPuertoUpdate";
+        TxbPuertoUpdate.KeyPress += NumericOnly_KeyPress;
         TxbPuertoUpdate.Size = new Size(100, 20);
         TxbPuertoUpdate.TabIndex = 57;
 
@@ -1474,6 +1481,7 @@ public class FrmConfiguracion : Form
 
         TxbTunnelTimeout.Location = new Point(157, 322);
         TxbTunnelTimeout.Name = "TxbTunnelTimeout";
+        TxbTunnelTimeout.KeyPress += NumericOnly_KeyPress;
         TxbTunnelTimeout.Size = new Size(100, 20);
         TxbTunnelTimeout.TabIndex = 84;
 
@@ -1508,6 +1516,7 @@ public class FrmConfiguracion : Form
         CboAmb.Items.AddRange(new object[] { "Produccion", "Pruebas" });
         CboAmb.Location = new Point(567, 14);
         CboAmb.Name = "CboAmb";
+        CboAmb.SelectedIndexChanged += CboAmb_SelectedIndexChanged;
         CboAmb.Size = new Size(100, 21);
         CboAmb.TabIndex = 93;
 
@@ -1596,6 +1605,7 @@ public class FrmConfiguracion : Form
 
         TxbCvmLimit.Location = new Point(194, 374);
         TxbCvmLimit.Name = "TxbCvmLimit";
+        TxbCvmLimit.KeyPress += DecimalOnly_KeyPress;
         TxbCvmLimit.Size = new Size(63, 20);
         TxbCvmLimit.TabIndex = 104;
         TxbCvmLimit.Text = "250.00";

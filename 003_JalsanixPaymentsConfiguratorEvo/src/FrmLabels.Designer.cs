@@ -189,6 +189,7 @@ partial class FrmLabels
         MaximizeBox = false;
         MinimizeBox = false;
         Name = "FrmLabels";
+        Load += FrmLabels_Load;
         StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
         Text = "Etiquetas para impresion en nota";
         GroupBox1.ResumeLayout(false);

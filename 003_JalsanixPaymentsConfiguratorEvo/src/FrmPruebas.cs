@@ -139,7 +139,7 @@ namespace Jalsanix.Payments.Configurator.Evo
                 }
                 else
                 {
-                    response = await _evoActions.SaleAsync(monto, propina, TxbPOS.Text, TxbCajero.Text, TxbCuenta.Text, ctaPtr, "", "");
+                    response = await _evoActions.SaleAsync(monto, propina, TxbPOS.Text, TxbCajero.Text, TxbCuenta.Text, ctaPtr, TxbRef1.Text, TxbRef2.Text);
                 }
 
                 DisplayResponse(response, opName);

@@ -77,7 +77,6 @@ namespace Jalsanix.Payments.Configurator.Evo
             var selectedValue = this.CboPos.Items.OfType<PosOption>()
                 .FirstOrDefault(p => p.Value == selectedPos);
             this.CboPos.SelectedItem = selectedValue ?? this.CboPos.Items[0];
-            this.CboPos.SelectedItem = this.CboPos.Items[0];
         }
 
 
@@ -116,6 +115,10 @@ namespace Jalsanix.Payments.Configurator.Evo
                     (int)this.NudTop.Value);
 
                 this._bindingSource.DataSource = result;
+                // The grid was bound in the constructor, before the list existed; binding it again
+                // now makes Mono's grid build its columns and rows from the list.
+                this.GridLogs.DataSource = null;
+                this.GridLogs.DataSource = this._bindingSource;
                 this.LblStatus.Text = $"{result.Count} registro(s) encontrados.";
                 // Highlights the first result so a row is ready for the detail button. On an empty
                 // result the grid is left with no selection.

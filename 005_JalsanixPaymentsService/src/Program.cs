@@ -18,6 +18,7 @@ using Serilog.AspNetCore;
 using Serilog.Context;
 using Serilog.Events;
 using Jalsanix.Payments.Abstractions.Interfaces;
+using Jalsanix.Payments.Infrastructure.SqlServer;
 using Jalsanix.Payments.Infrastructure.SqlServer.Clip.Dapper;
 using Jalsanix.Payments.Providers.Clip;
 using Jalsanix.Payments.Providers.Evo;
@@ -53,7 +54,7 @@ public class Program
         var seqEnabled = bool.Parse(args.FirstOrDefault(a => a.StartsWith("--SeqEnabled="))?.Split('=')[1] ?? "true");
         var seqUrl = args.FirstOrDefault(a => a.StartsWith("--SeqUrl="))?.Split('=')[1] ?? "http://localhost:5341";
         var seqKey = args.FirstOrDefault(a => a.StartsWith("--SeqKey="))?.Split('=')[1] ?? "YOUR_SEQ_API_KEY";
-        var hUrl = args.FirstOrDefault(a => a.StartsWith("--HealtChecksUrl="))?.Split('=')[1] ?? "http://localhost:5228/health";
+        var hUrl = args.FirstOrDefault(a => a.StartsWith("--HealtChecksUrl="))?.Split('=')[1] ?? "http://localhost:5222/health";
         var logBatch = bool.Parse(args.FirstOrDefault(a => a.StartsWith("--LogBatch="))?.Split('=')[1] ?? "false");
         var rootDataPath = args.FirstOrDefault(a => a.StartsWith("--DataPath="))?.Split('=')[1] ?? "C:\\Users\\jdoe\\Files\\Sistemas Jalsanix Files\\Development\\Jalsanix.Payments.WebSiteService.UI\\";
         // DaysHistory becomes the age limit for rolled log files. With the default of 15, files
@@ -129,7 +130,7 @@ public class Program
                 // This file receives only Error and above. Each file rolls daily and again at
                 // 10,000,000 bytes, and at most 100 files are kept. shared lets several processes
                 // append to the same file.
-                lc.WriteTo.Async(a => a.File(rootDataPath + "Logs\\webapi_error_.log",
+                lc.WriteTo.Async(a => a.File(Path.Combine(rootDataPath, "Logs", "webapi_error_.log"),
                     restrictedToMinimumLevel: LogEventLevel.Error,
                     outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}",
                     rollingInterval: RollingInterval.Day,
@@ -152,7 +153,7 @@ public class Program
             })
             .WriteTo.Logger(lc =>
             {
-                lc.WriteTo.Async(a => a.File(rootDataPath + "Logs\\webapi_.log",
+                lc.WriteTo.Async(a => a.File(Path.Combine(rootDataPath, "Logs", "webapi_.log"),
                     restrictedToMinimumLevel: LogEventLevel.Verbose,
                     outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}",
                     rollingInterval: RollingInterval.Day,
@@ -199,14 +200,10 @@ public class Program
         });
         builder.Services.AddControllers(ConfigureMvc);
 
-        // On Windows the alternate separator '/' is used, so the base path is "./Config" on every
-        // platform.
-        var separator = Path.DirectorySeparatorChar;
-        if (OperatingSystem.IsWindows())
-            separator = Path.AltDirectorySeparatorChar;
-        // The base path must be set before the JSON files are added, because they are resolved
-        // relative to it.
-        builder.Configuration.SetBasePath($".{separator}Config");
+        // The base path is the Config folder beside the program (the file provider needs an
+        // absolute path). It must be set before the JSON files are added, because they are
+        // resolved relative to it.
+        builder.Configuration.SetBasePath(Path.Combine(AppContext.BaseDirectory, "Config"));
 
         builder.Services.AddHttpClient(string.Empty, client => client.Timeout = Timeout.InfiniteTimeSpan);
         // The audit queue holds 10,000 entries. When it is full, the oldest entry is dropped so a
@@ -239,7 +236,7 @@ public class Program
         var hangfireConnectionString = builder.Configuration.GetConnectionString("HangfireConnection");
 
         builder.Services.AddAuthorizationBuilder()
-            .AddPolicy("AdminPolicy", p => p.RequireRole("admin", "developer"))
+            .AddPolicy("AdminOnly", p => p.RequireRole("admin", "developer"))
             .AddPolicy("ModeratorPolicy", p => p.RequireRole("moderator", "admin", "developer"))
             .AddPolicy("UploadPolicy", p => p.RequireRole("upload", "admin", "developer"))
             .AddPolicy("ReportPolicy", p => p.RequireRole("report", "admin", "developer"))
@@ -248,7 +245,7 @@ public class Program
         builder.Services.AddProviders();
         builder.Services.AddPaymentProviderServices();
         builder.Services.AddClipInfrastructureDapper(builder.Configuration);
-        builder.Services.AddPayments(builder.Configuration);
+        builder.Services.AddPaymentsSqlServer(builder.Configuration);
 
         builder.Services.AddAuthorization(options =>
         {
@@ -503,13 +500,15 @@ public class Program
             using var scope = app.Services.CreateScope();
             var schemaInitializer = scope.ServiceProvider.GetRequiredService<IDbSchemaInitializer>();
             var initialized = await schemaInitializer.InitializeAsync();
-            if (!initialized)
+            if (initialized)
             {
                 Log.Information("Database schema is ready, continuing with application startup...");
             }
         }
 
-        var authService = app.Services.GetRequiredService<IAuthService>();
+        // IAuthService is scoped (it takes the scoped repository), so it comes from a scope.
+        using var bootstrapScope = app.Services.CreateScope();
+        var authService = bootstrapScope.ServiceProvider.GetRequiredService<IAuthService>();
         var adminUser = builder.Configuration.GetValue<string>("BootstrapUser:UserName")!;
         var adminPass = builder.Configuration.GetValue<string>("BootstrapUser:Password")!;
         var adminEmail = builder.Configuration.GetValue<string>("BootstrapUser:Email")!;
@@ -597,6 +596,8 @@ public class Program
 
         app.UseRouting();
 
+        app.UseMiddleware<AuditEnqueueMiddleware>();
+
         // Authentication and authorization must sit after UseRouting, so endpoint metadata such as
         // RequireAuthorization is known when they run.
         app.UseAuthentication();
@@ -628,7 +629,7 @@ public class Program
         });
 
         app.MapControllers();
-        app.MapOpenApi("/openapi/{documentName=v1}.json");
+        app.MapOpenApi("/openapi/{documentName=v1}.json").AllowAnonymous();
         
         app.MapScalarApiReference((options, httpContext) =>
         {
@@ -649,7 +650,7 @@ public class Program
             {
                 options.WithBaseServerUrl($"{protocol}://{host}{basePath}");
             }
-        });
+        }).AllowAnonymous();
         
         app.MapGet("/", async (HttpContext context) =>
         {
@@ -659,14 +660,14 @@ public class Program
             context.Response.Redirect($"{pathBase}/scalar", false);
 
             return;
-        });
+        }).AllowAnonymous();
         app.MapGet("/docs", async (HttpContext context) =>
         {
             var pathBase = context.Request.PathBase.HasValue ? context.Request.PathBase.Value : string.Empty;
             context.Response.Redirect($"{pathBase}/scalar", false);
 
             return;
-        });
+        }).AllowAnonymous();
         app.MapGet("/swagger/index.html", async (HttpContext context) =>
         {
             var pathBase = context.Request.PathBase.HasValue ? context.Request.PathBase.Value : string.Empty;
@@ -679,11 +680,11 @@ public class Program
         app.MapHealthChecks("/health", new HealthCheckOptions()
         {
             ResponseWriter = UIResponseWriter.WriteHealthCheckUIResponse
-        });
+        }).AllowAnonymous();
         app.MapHealthChecks("/ping", new HealthCheckOptions()
         {
             ResponseWriter = UIResponseWriter.WriteHealthCheckUIResponse
-        });
+        }).AllowAnonymous();
 
         if (bool.Parse(args.FirstOrDefault(a => a.StartsWith("--Dashboard="))?.Split('=')[1] ?? "true") == true)
         app.MapHealthChecksUI(options =>
@@ -691,6 +692,11 @@ public class Program
             options.UIPath = UIPath;
             options.UseRelativeApiPath = true;
         });
+
+        // The hub checks the API key (access_token) itself; its polling responses must not be
+        // served from the output cache.
+        app.UseWebSockets();
+        app.MapHub<OrdersHub>("/stream/orders").AllowAnonymous().CacheOutput("NoCache");
 
         // Hangfire dashboard
         app.MapHangfireDashboard("/hangfire", new DashboardOptions

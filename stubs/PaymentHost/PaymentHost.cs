@@ -12,6 +12,8 @@
 // - Declines: an amount whose cents are 51 is declined with 05 "RECHAZADA"; a card whose expiry
 //   (trn_exp_date, YYMM) is before the current month is declined with 54 "TARJETA VENCIDA".
 // - Debit cards: BINs listed in DebitBins (trn_pre_type 2); every other card is credit (1).
+// - Replies carry the response message type: the request's trn_type_id + 1 in 4 digits (60 -> 0061,
+//   0120 -> 0121), same subtype; a reprint (2048/1) answers with the stored transaction's response type.
 // - A reversal (1024/3) rolls back the open session (trn_sess_id, or else the terminal's last
 //   session that was never committed) and voids its transactions.
 using System;
@@ -169,8 +171,11 @@ namespace PaymentHost
                 reply = RePrint(r);
             else
                 reply = Transaction(r, op);
-            reply["trn_type_id"] = reply.ContainsKey("trn_type_id") ? reply["trn_type_id"] : Get(r, "trn_type_id");
-            reply["trn_subtype_id"] = reply.ContainsKey("trn_subtype_id") ? reply["trn_subtype_id"] : Get(r, "trn_subtype_id");
+            if (op != "2048/1")
+            {
+                reply["trn_type_id"] = Respuesta(Get(r, "trn_type_id"));
+                reply["trn_subtype_id"] = Get(r, "trn_subtype_id");
+            }
             return reply;
         }
 
@@ -254,7 +259,7 @@ namespace PaymentHost
             if (t == null)
             {
                 Dictionary<string, string> no = Answer("25", "NO EXISTE LA TRANSACCION");
-                no["trn_type_id"] = "2048";
+                no["trn_type_id"] = "2049";
                 no["trn_subtype_id"] = "1";
                 return no;
             }
@@ -343,7 +348,7 @@ namespace PaymentHost
             reply["trn_external_ter_id"] = "E" + t.Ter;
             reply["trn_bat_number_internal"] = batch.ToString();
             reply["trn_key"] = t.Key;
-            reply["trn_type_id"] = t.Type;
+            reply["trn_type_id"] = Respuesta(t.Type);
             reply["trn_subtype_id"] = t.Subtype;
             if (t.Ref1 != "") reply["trn_referencia_1"] = t.Ref1;
             return reply;
@@ -359,6 +364,12 @@ namespace PaymentHost
             Dictionary<string, string> ok = Answer("-1", "APROBADA");
             ok["trn_orig_id"] = t.Id.ToString();
             return ok;
+        }
+
+        static string Respuesta(string type)
+        {
+            int t;
+            return int.TryParse(type, out t) ? (t + 1).ToString("0000") : type;
         }
 
         static string PreType(string card)

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Jalsanix.Payments.Configurator.Evo.GUI;
+using Jalsanix.Payments.Service.Services;
 
 namespace Jalsanix.Payments.Configurator.Evo.Services;
 
@@ -235,8 +235,8 @@ public class UpdateApp
         var response = await _httpClient.GetAsync(fileUrl, HttpCompletionOption.ResponseHeadersRead);
         response.EnsureSuccessStatusCode();
 
-        await using var stream = await response.Content.ReadAsStreamAsync();
-        await using var fileStream = new FileStream(destinationPath, FileMode.Create, FileAccess.Write,
+        using var stream = await response.Content.ReadAsStreamAsync();
+        using var fileStream = new FileStream(destinationPath, FileMode.Create, FileAccess.Write,
             FileShare.None, 8192, true);
         await stream.CopyToAsync(fileStream);
     }

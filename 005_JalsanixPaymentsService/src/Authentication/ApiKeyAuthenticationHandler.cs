@@ -9,14 +9,14 @@ namespace Jalsanix.Payments.Service.Authentication
     /// Authentication scheme for a single shared API key. Every valid caller becomes the same
     /// system identity, userid 2.
     /// </summary>
-    public class ApiKeyAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
+    public class ApiKeyAuthenticationHandler : AuthenticationHandler<ApiKeyAuthenticationSchemeOptions>
     {
         private readonly IConfiguration _configuration;
         private readonly ILogger _logger;
 
         // Constructor compatible con .NET 10 + DI
         public ApiKeyAuthenticationHandler(
-            IOptionsMonitor<AuthenticationSchemeOptions> options,
+            IOptionsMonitor<ApiKeyAuthenticationSchemeOptions> options,
             ILoggerFactory logger,
             UrlEncoder encoder,
             ISystemClock clock,

@@ -29,7 +29,11 @@ public interface IAuthService
     /// Writes an audit row without a body; attemptedUsername records the login name when no userId
     /// is known.
     /// </summary>
-    Task AuditLog(int? userId, string action, string endpoint, string ip, bool success = true, string? userAgent = null, int? statusCode = null, string? endpointPath = null, string? attemptedUsername = null);
+    /// <remarks>
+    /// The parameter names are the ones AuthController passes by name: endpointHint (endpoint),
+    /// status (status code), requestId (stored as the endpoint path) and overrideUsername.
+    /// </remarks>
+    Task AuditLog(int? userId, string action, string endpointHint, string ip, bool success = true, string? userAgent = null, int? status = null, string? requestId = null, string? overrideUsername = null);
     /// <summary>
     /// Returns the new row id, or null when no row id is available. requestBodyTruncated marks a
     /// body cut short before storage.
@@ -63,4 +67,12 @@ public interface IAuthService
     Task<bool> UpdateUserProfile(int userId, UpdateUserProfileRequest request);
     /// <summary>Valida la contraseña plaintext contra el hash almacenado en MSSQL. Solo lee la tabla, sin escritura.</summary>
     Task<bool> VerifyPassword(int userId, string password);
+    /// <summary>
+    /// Prepara el usuario (username, hash BCrypt con su sal, email) para UpsertUserAsync; no escribe en la base.
+    /// </summary>
+    Task<User> AddUserAsync(string username, string password, string email, CancellationToken cancellationToken);
+    /// <summary>
+    /// Crea el usuario si no existe; si existe, le vuelve a aplicar hash, email y rol.
+    /// </summary>
+    Task<User?> UpsertUserAsync(string username, string passwordHash, string? salt, string? email, string role, CancellationToken cancellationToken);
 }

@@ -379,6 +379,39 @@ public class AuthService : Interfaces.IAuthService
         return exist;
     }
 
+    public Task<User> AddUserAsync(string username, string password, string email, CancellationToken cancellationToken)
+    {
+        username = (username ?? string.Empty).Trim();
+        if (username.Length == 0 || string.IsNullOrEmpty(password))
+            throw new ArgumentException("Username and password are required.");
+
+        var salt = BC.GenerateSalt();
+        return Task.FromResult(new User
+        {
+            Username = username,
+            PasswordHash = BC.HashPassword(password, salt),
+            Salt = salt,
+            Email = email
+        });
+    }
+
+    public async Task<User?> UpsertUserAsync(string username, string passwordHash, string? salt, string? email, string role, CancellationToken cancellationToken)
+    {
+        // The salt travels inside the BCrypt hash; the Users table has no column of its own for it.
+        var existing = await _repo.GetUserByUsernameAsync(username);
+        if (existing is null)
+        {
+            var request = new CreateUserRequest { Username = username, Role = role, Email = email ?? string.Empty };
+            return await _repo.CreateUserAsync(request, passwordHash);
+        }
+
+        await _repo.SetUserPasswordAsync(existing.UserId, passwordHash);
+        await _repo.SetUserRoleAsync(existing.UserId, role);
+        if (email != null)
+            await _repo.UpdateUserProfileAsync(existing.UserId, new UpdateUserProfileRequest { Email = email });
+        return await _repo.GetUserByIdAsync(existing.UserId);
+    }
+
     public async Task<bool> UpdateUserProfile(int userId, UpdateUserProfileRequest r)
     {
         if (r.Email != null)

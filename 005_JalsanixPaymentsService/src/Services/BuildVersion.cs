@@ -16,9 +16,9 @@ public class BuildVersion
 
         try
         {
-            var fi = FileVersionInfo.GetVersionInfo(System.Environment.ProcessPath!);
+            var fi = FileVersionInfo.GetVersionInfo(typeof(BuildVersion).Assembly.Location);
             var apiVersion = fi.FileVersion;
-            var filePath = System.Environment.ProcessPath!;
+            var filePath = typeof(BuildVersion).Assembly.Location;
 
             var fileBuildDate = filePath;
             var fileBuildDateString = fi.FileBuildPart.ToString();
@@ -62,9 +62,9 @@ public class BuildVersion
     {
         try
         {
-            var fi = FileVersionInfo.GetVersionInfo(System.Environment.ProcessPath!);
+            var fi = FileVersionInfo.GetVersionInfo(typeof(BuildVersion).Assembly.Location);
             var apiVersion = fi.FileVersion;
-            var filePath = System.Environment.ProcessPath!;
+            var filePath = typeof(BuildVersion).Assembly.Location;
 
             //We must set a build date (AssemblyInfo) for this to work
             var fileBuildDate = filePath;

@@ -137,9 +137,9 @@ public class CleanupLogsHangfire : Interfaces.ICleanupLogsHangfire
         try
         {
             var logDaysHistory = Convert.ToInt32(_configuration["LogDaysHistory"]);
-            // RootDataPath is concatenated directly with "logs", so it must end with a path
-            // separator.
-            var folderName = _configuration["RootDataPath"] + "logs";
+            // RootDataPath is concatenated directly with "Logs" (the folder Program.cs writes the
+            // log files to), so it must end with a path separator.
+            var folderName = _configuration["RootDataPath"] + "Logs";
 
             var files = Directory.GetFiles(folderName);
 

@@ -310,7 +310,7 @@ public class AuthController : ControllerBase
         if (currentUserId == null) return Unauthorized();
 
         var isSelf = currentUserId.Value == userId;
-        var isAdminOrMod = User.IsInRole("admin") || User.IsInRole("mod") || User.IsInRole("devel");
+        var isAdminOrMod = User.IsInRole("admin") || User.IsInRole("moderator") || User.IsInRole("developer");
 
         if (!isSelf && !isAdminOrMod)
             return Forbid();
@@ -456,7 +456,7 @@ public class AuthController : ControllerBase
         if (currentUserId == null) return Unauthorized();
 
         var isSelf = currentUserId.Value == userId;
-        var isPrivileged = User.IsInRole("mod") || User.IsInRole("admin") || User.IsInRole("devel");
+        var isPrivileged = User.IsInRole("moderator") || User.IsInRole("admin") || User.IsInRole("developer");
 
         if (!isSelf && !isPrivileged)
             return Forbid();
@@ -492,7 +492,7 @@ public class AuthController : ControllerBase
         var currentUserId = GetCurrentUserId();
         if (currentUserId == null) return Unauthorized();
 
-        var isPrivileged = User.IsInRole("admin") || User.IsInRole("mod") || User.IsInRole("devel");
+        var isPrivileged = User.IsInRole("admin") || User.IsInRole("moderator") || User.IsInRole("developer");
         if (!isPrivileged) return Forbid();
 
         return await UpdateProfileInternal(userId, request);
@@ -669,8 +669,9 @@ public class AuthController : ControllerBase
     private async Task<AuthTokenResponseDto> GenerateTokens(User user)
     {
         var tokenHandler = new JwtSecurityTokenHandler();
-        var secretKey = _configuration["Jwt:Key"] 
-            ?? throw new InvalidOperationException("Jwt:Key is missing");
+        // Signed with the same secret Program.cs validates with (Jwt:ApiSecret).
+        var secretKey = _configuration["Jwt:ApiSecret"] 
+            ?? throw new InvalidOperationException("Jwt:ApiSecret is missing");
         var key = Encoding.ASCII.GetBytes(secretKey);
 
         var expiresInSeconds = GetAccessTokenExpiresInSeconds();

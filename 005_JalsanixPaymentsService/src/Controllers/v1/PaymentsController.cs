@@ -77,11 +77,11 @@ namespace Jalsanix.Payments.Service.Controllers.v1
                 10 => "WaitingForCard",
                 20 => "WaitingForPin",
                 30 => "Processing",
-                1 => "Approved",
-                2 => "Declined",
-                3 => "Error",
-                4 => "Timeout",
-                5 => "Canceled",
+                100 => "Approved",
+                200 => "Declined",
+                500 => "Error",
+                400 => "Timeout",
+                300 => "Canceled",
                 _ => "Unknown"
             },
             StatusCode = t.Status,
@@ -142,7 +142,7 @@ namespace Jalsanix.Payments.Service.Controllers.v1
         /// </summary>
         private PaymentStatusResponse MapToStatusResponse(PaymentTransaction t)
         {
-            // Codes 1–5 are final outcomes and 0/10/20/30 are in-progress states. Any other code
+            // Codes 100–500 (PaymentStatus) are final outcomes and 0/10/20/30 are in-progress states. Any other code
             // maps to "Unknown", but StatusCode still carries the raw value.
             string statusText = t.Status switch
             {
@@ -150,11 +150,11 @@ namespace Jalsanix.Payments.Service.Controllers.v1
                 10 => "WaitingForCard",
                 20 => "WaitingForPin",
                 30 => "Processing",
-                1 => "Approved",
-                2 => "Declined",
-                3 => "Error",
-                4 => "Timeout",
-                5 => "Canceled",
+                100 => "Approved",
+                200 => "Declined",
+                500 => "Error",
+                400 => "Timeout",
+                300 => "Canceled",
                 _ => "Unknown"
             };
 
