@@ -43,5 +43,6 @@ fi
 export RootDataPath="$DATA/"
 export DbPath="$DATA/db"
 export EvoPayments__EnableMock=${EVO_ENABLE_MOCK:-true}
+# The content root is the program's folder (wwwroot beside it), as when it runs as a Windows service.
 dotnet "$ART/bin/Jalsanix.Payments.Service/debug/Jalsanix.Payments.Service.dll" \
-  --SeqEnabled=false --DataPath="$DATA/" --HealtChecksUrl=http://127.0.0.1:5222/health "$@"
+  --contentRoot="$ART/bin/Jalsanix.Payments.Service/debug" --SeqEnabled=false --DataPath="$DATA/" --HealtChecksUrl=http://127.0.0.1:5222/health "$@"

@@ -598,6 +598,22 @@ public class Program
 
         app.UseMiddleware<AuditEnqueueMiddleware>();
 
+        // Static files (the manual under /docs, the SignalR test page) are served before
+        // authentication: /docs is among the paths meant to be reachable without credentials.
+        app.UseStaticFiles(new StaticFileOptions
+        {
+            ServeUnknownFileTypes = true,
+            DefaultContentType = "Application/json",
+            ContentTypeProvider = new Microsoft.AspNetCore.StaticFiles.FileExtensionContentTypeProvider
+            {
+                Mappings =
+                {
+                    [".json"] = "application/json",
+                    [".map"] = "application/json"
+                }
+            },
+        });
+
         // Authentication and authorization must sit after UseRouting, so endpoint metadata such as
         // RequireAuthorization is known when they run.
         app.UseAuthentication();
@@ -613,20 +629,6 @@ public class Program
         app.UseOutputCache();
 
         app.UseMiddleware<HttpQueryLogContextMiddleware>();
-
-        app.UseStaticFiles(new StaticFileOptions
-        {
-            ServeUnknownFileTypes = true,
-            DefaultContentType = "Application/json",
-            ContentTypeProvider = new Microsoft.AspNetCore.StaticFiles.FileExtensionContentTypeProvider
-            {
-                Mappings =
-                {
-                    [".json"] = "application/json",
-                    [".map"] = "application/json"
-                }
-            },
-        });
 
         app.MapControllers();
         app.MapOpenApi("/openapi/{documentName=v1}.json").AllowAnonymous();

@@ -9,17 +9,14 @@ namespace Jalsanix.Payments.Infrastructure.SqlServer.Services;
 
 public class DataEncryptionService : IDataEncryptionService
 {
-    private readonly string _connectionString;
+    private readonly IConfiguration _configuration;
     private byte[]? _masterKey;
     private byte[]? _masterIv;
     private readonly object _lock = new();
 
     public DataEncryptionService(IConfiguration configuration)
     {
-        var dbName = configuration["PaymentsDbName"] ?? "BDPayments_Pdv";
-        var builder = new SqlConnectionStringBuilder(configuration["ConnectionStrings:Payments"] ?? configuration["ConnectionStrings:MSSqlConnection"]);
-        builder.InitialCatalog = dbName;
-        _connectionString = builder.ConnectionString;
+        _configuration = configuration;
     }
 
     private void EnsureKeysLoaded()
@@ -30,7 +27,11 @@ public class DataEncryptionService : IDataEncryptionService
         {
             if (_masterKey != null) return;
 
-            using var conn = new SqlConnection(_connectionString);
+            // The connection settings are read when the keys are first needed: the configurator writes them after start-up.
+            var dbName = _configuration["PaymentsDbName"] ?? "BDPayments_Pdv";
+            var builder = new SqlConnectionStringBuilder(_configuration["ConnectionStrings:Payments"] ?? _configuration["ConnectionStrings:MSSqlConnection"]);
+            builder.InitialCatalog = dbName;
+            using var conn = new SqlConnection(builder.ConnectionString);
             conn.Open();
             using var cmd = new SqlCommand("SELECT TOP 1 MasterKey, MasterIv FROM pay.EncryptionConfig WHERE IsActive = 1 ORDER BY CreatedAtUtc DESC", conn);
             using var reader = cmd.ExecuteReader();
