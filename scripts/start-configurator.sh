@@ -5,7 +5,7 @@
 # workstation), Api__Url (update server; the stand-in stubs/UpdateServer listens on http://127.0.0.1:30002).
 set -euo pipefail
 cd "$(dirname "$0")/.."
-bash scripts/pg-start.sh
+bash stubs/SqlServer/start-postgres.sh
 DATA=${CONFIGURATOR_DATA:-/tmp/jalsanix-configurator}
 export MONO_IOMAP=all
 export RootDataPath=${RootDataPath:-$DATA/WebApi_Payments_Service/}
