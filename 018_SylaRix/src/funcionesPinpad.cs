@@ -2492,6 +2492,12 @@ namespace SylaRix
                             _errMessage.sError = "No es posible hacer check in con una tarjeta de débito.";
                             _errMessage.iError = -3;
                             trnMV.trn_msg_host = _errMessage.sError;
+                            // The card read left the pinpad open: close it as the other refusals after a read do,
+                            // else the open flag stays set and the next login fails.
+                            if (pinpadAbierto.flag)
+                            {
+                                cierraComPinpad(_errMessage);
+                            }
                             return false;
 
                         }

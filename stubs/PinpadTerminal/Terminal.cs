@@ -185,6 +185,9 @@ namespace PinpadTerminal
             string key = LoadedKey.Length > 0 ? LoadedKey : WorkingKey;
             if (key.Length > 0)
                 reply.Append(Token("ES", Hex("ES", key, track2) + Hex("ES2", key, track2).Substring(0, 30)));
+            // EZ (capX encryption data, read on every capX read by 018): 2-digit read counter at
+            // value offset 27 (token offset 36), where capXCheckConsecutivo puts its own.
+            reply.Append(Token("EZ", Hex("EZ", key, track2).Substring(0, 27) + (Counter % 100).ToString("00") + "0000000000"));
             if (mode == "contactless")
                 reply.Append(Token("CZ", "0000" + Fit(Card.Fii, 8) + new string('0', 17)));
             return reply.ToString();

@@ -4,10 +4,12 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using CaltaZo.Data.Layer;
+using PinpadTerminal;
 using SylaRix;
 using talnero;
 using Xunit;
@@ -147,42 +149,56 @@ namespace SylaRixTests
     }
 
     /// <summary>
-    /// Starts the GPAY stand-in on free ports and puts the shipped configuration where SylaRix reads it:
-    /// Application.StartupPath, which under the test host is the host's folder (shared with other areas),
-    /// so it is put there again before each test.
+    /// Starts the GPAY stand-in on free ports and the card-terminal stand-in (stubs/PinpadTerminal) on
+    /// a pty, and puts the shipped configuration where SylaRix and 017 read it: Application.StartupPath
+    /// (the folder of the program's argv[0]), moved for this class to a folder of its own, as the
+    /// Pinpads tests do. AppConfig.xml points puertoCom at the pty, and is put there again before each test.
     /// </summary>
     public class HostFixture : IDisposable
     {
         public readonly int Port = Puertos.Libre(), Multipay = Puertos.Libre();
-        static readonly string[] Files = { "ConfigCVL.xml", "AppConfig.xml", "AppConfigEncryp.xml", "log.txt" };
         readonly PaymentHost.PaymentHost host = new PaymentHost.PaymentHost();
-        readonly string dir = settings.filesPath;
-        readonly byte[][] saved = new byte[Files.Length][];
+        public readonly Terminal Terminal = new Terminal();
+        readonly SerialLink serial;
+        readonly string[] hostArgs = Environment.GetCommandLineArgs();
+        readonly string dir = Path.Combine(Path.GetTempPath(), "sylarix-" + Guid.NewGuid().ToString("N"));
+        static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+
+        [DllImport("__Internal")]
+        static extern int mono_runtime_set_main_args(int argc, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr)] string[] argv);
 
         public HostFixture()
         {
-            for (int i = 0; i < Files.Length; i++)
-                saved[i] = File.Exists(Path.Combine(dir, Files[i])) ? File.ReadAllBytes(Path.Combine(dir, Files[i])) : null;
+            Assert.True(File.ReadAllText("/proc/self/maps").Contains("libptyioctl.so"),
+                "Run the tests with LD_PRELOAD=<repo>/stubs/PinpadTerminal/native/bin/libptyioctl.so");
+            Directory.CreateDirectory(Path.Combine(dir, "caltaZo"));
+            File.Copy(Path.Combine(Bin, "caltaZo", "AppConfig.xml"), Path.Combine(dir, "caltaZo", "AppConfig.xml"));
+            string[] args = (string[])hostArgs.Clone();
+            args[0] = Path.Combine(dir, "SylaRix.exe");
+            mono_runtime_set_main_args(args.Length, args);
+            serial = new SerialLink(Terminal);
             host.Start(Port, Multipay);
         }
 
         public void Coloca()
         {
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ConfigCVL.xml"), Path.Combine(dir, "ConfigCVL.xml"), true);
+            Terminal.Card = new Card();
+            Terminal.HostAnswer = "";
+            File.Copy(Path.Combine(Bin, "ConfigCVL.xml"), Path.Combine(dir, "ConfigCVL.xml"), true);
             File.Delete(Path.Combine(dir, "AppConfigEncryp.xml"));
-            XDocument cfg = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SylaRixConfig", "AppConfig.xml"));
+            XDocument cfg = XDocument.Load(Path.Combine(Bin, "SylaRixConfig", "AppConfig.xml"));
             cfg.Root.SetElementValue("PORT", Port);
+            cfg.Root.SetElementValue("puertoCom", serial.PortName);
+            cfg.Root.SetElementValue("settingpinpad", "Serial");
             cfg.Save(Path.Combine(dir, "AppConfig.xml"));
         }
 
         public void Dispose()
         {
             host.Stop();
-            for (int i = 0; i < Files.Length; i++)
-            {
-                File.Delete(Path.Combine(dir, Files[i]));
-                if (saved[i] != null) File.WriteAllBytes(Path.Combine(dir, Files[i]), saved[i]);
-            }
+            serial.Dispose();
+            mono_runtime_set_main_args(hostArgs.Length, hostArgs);
+            Directory.Delete(dir, true);
         }
     }
 
@@ -229,10 +245,12 @@ namespace SylaRixTests
             mv.usr_pss = new Utility().GetMd5Hash(rv.trn_pss);
             Assert.True(f.pinpadReadCard(rv, transacciones.login, clsDefineMensajes.defineTransaccion(transacciones.login), mv, ctx, new errMessage(), new cardData()));
             ctx.TCP_Close();
+            f.actualizaLlaves(rv); // as opsplogin does next (keys already initialized: capX state only)
             return f;
         }
 
-        /// <summary>What a Caltazo operation does after opsplogin, with the fields that operation sets.</summary>
+        /// <summary>What a Caltazo operation does after opsplogin, with the fields that operation sets. The
+        /// card is read from the terminal where the operation reads one, unless typed (MOTO) as here.</summary>
         static string Operar(transacciones t, Action<trnRequestValues, trnMessageValues> campos, string tarjeta = null)
         {
             trnRequestValues rv = Peticion();
@@ -271,7 +289,7 @@ namespace SylaRixTests
 
         static string Venta(string monto, string referencia = "")
         {
-            return Operar(transacciones.venta, (rv, mv) => { mv.trn_qty_pay = "1"; mv.trn_plan_id = "0"; mv.trn_amount = monto; mv.trn_tip_amount = "0.00"; mv.trn_cashback_amount = "0.00"; mv.trn_referencia_1 = referencia; }, "4111111111111111");
+            return Operar(transacciones.venta, (rv, mv) => { mv.trn_qty_pay = "1"; mv.trn_plan_id = "0"; mv.trn_amount = monto; mv.trn_tip_amount = "0.00"; mv.trn_cashback_amount = "0.00"; mv.trn_referencia_1 = referencia; });
         }
 
         /// <summary>The Multipay lookup opspreimp060 makes before its reprint (there on 127.0.0.1:30004).</summary>
@@ -300,6 +318,8 @@ namespace SylaRixTests
             Assert.Equal("-1", Campo(venta, "trn_internal_respcode"));
             Assert.Equal("411111******1111", Campo(venta, "trn_aco_id"));
             Assert.Equal("100.00", Campo(venta, "trn_amount"));
+            Assert.Equal("000000010000", host.Terminal.Amount);
+            Assert.Equal("0", host.Terminal.HostAnswer);
             string id = Campo(venta, "trn_id"), auth = Campo(venta, "trn_auth_code");
 
             string ajuste = Operar(transacciones.adjustTip, (rv, mv) => { mv.trn_orig_id = id; mv.trn_qty_pay = "1"; mv.trn_plan_id = "0"; mv.trn_input_mode = "2"; mv.trn_amount = "100.00"; mv.trn_tip_amount = "15.00"; });
@@ -310,7 +330,7 @@ namespace SylaRixTests
             Assert.Equal(auth, Campo(reimp, "trn_auth_code"));
             Assert.Equal("15.00", Campo(reimp, "trn_tip_amount"));
 
-            string devolucion = Operar(transacciones.MerchandiseReturn, (rv, mv) => { mv.trn_amount = "40.00"; mv.trn_tip_amount = "0.00"; mv.trn_qty_pay = "1"; mv.trn_plan_id = "0"; mv.trn_orig_id = id; mv.trn_auth_code = auth; }, "4111111111111111");
+            string devolucion = Operar(transacciones.MerchandiseReturn, (rv, mv) => { mv.trn_amount = "40.00"; mv.trn_tip_amount = "0.00"; mv.trn_qty_pay = "1"; mv.trn_plan_id = "0"; mv.trn_orig_id = id; mv.trn_auth_code = auth; });
             Assert.Equal("-1", Campo(devolucion, "trn_internal_respcode"));
             Assert.Equal("40.00", Campo(devolucion, "trn_amount"));
 
@@ -341,6 +361,7 @@ namespace SylaRixTests
         public void DeclinedSaleReportsTheHostCode()
         {
             Assert.Equal("DENEGADA 5 05  : RECHAZADA Retire la tarjeta.", Venta("20.51"));
+            Assert.Equal("1", host.Terminal.HostAnswer);
         }
 
         [Fact]
@@ -355,7 +376,7 @@ namespace SylaRixTests
         {
             string cuarto = "H" + DateTime.Now.Ticks % 100000;
             Action<trnRequestValues, trnMessageValues> habitacion = (rv, mv) => { mv.trn_key = cuarto; mv.trn_plan_id = "0"; mv.trn_qty_pay = "1"; mv.trn_input_mode = "2"; mv.trn_amount = "500.00"; };
-            string checkin = Operar(transacciones.checkIn, (rv, mv) => { habitacion(rv, mv); mv.trn_input_mode = ""; }, "4111111111111111");
+            string checkin = Operar(transacciones.checkIn, (rv, mv) => { habitacion(rv, mv); mv.trn_input_mode = ""; });
             Assert.Equal("-1", Campo(checkin, "trn_internal_respcode"));
             Assert.Equal("750.00", Campo(Operar(transacciones.reAuthorization, (rv, mv) => { habitacion(rv, mv); mv.trn_amount = "250.00"; }), "trn_amount"));
             Assert.Equal(cuarto + "B", Campo(Operar(transacciones.cambioCuarto, (rv, mv) => { mv.trn_key = cuarto; mv.trn_new_room = cuarto + "B"; mv.trn_input_mode = "2"; }), "trn_key"));
@@ -373,18 +394,34 @@ namespace SylaRixTests
         {
             string cuarto = "E" + DateTime.Now.Ticks % 100000;
             Action<trnRequestValues, trnMessageValues> habitacion = (rv, mv) => { mv.trn_key = cuarto; mv.trn_plan_id = "0"; mv.trn_qty_pay = "1"; mv.trn_input_mode = "2"; mv.trn_amount = "300.00"; };
-            Operar(transacciones.checkIn, (rv, mv) => { habitacion(rv, mv); mv.trn_input_mode = ""; }, "4111111111111111");
+            Operar(transacciones.checkIn, (rv, mv) => { habitacion(rv, mv); mv.trn_input_mode = ""; });
             Assert.Equal("-1", Campo(Operar(transacciones.CancelCheckIn, habitacion), "trn_internal_respcode"));
             Assert.StartsWith("DENEGADA", Operar(transacciones.checkOutExpress, habitacion));
-            Operar(transacciones.checkIn, (rv, mv) => { habitacion(rv, mv); mv.trn_input_mode = ""; }, "4111111111111111");
+            Operar(transacciones.checkIn, (rv, mv) => { habitacion(rv, mv); mv.trn_input_mode = ""; });
             Assert.Equal("-1", Campo(Operar(transacciones.checkOutExpress, habitacion), "trn_internal_respcode"));
         }
 
         [Fact]
         public void CheckInRefusesDebitCards()
         {
-            string respuesta = Operar(transacciones.checkIn, (rv, mv) => { mv.trn_key = "D1"; mv.trn_plan_id = "0"; mv.trn_qty_pay = "1"; mv.trn_amount = "100.00"; }, "5579070000000001");
+            host.Terminal.Card.Pan = "5579070000000001";
+            string respuesta = Operar(transacciones.checkIn, (rv, mv) => { mv.trn_key = "D1"; mv.trn_plan_id = "0"; mv.trn_qty_pay = "1"; mv.trn_amount = "100.00"; });
             Assert.Equal("DENEGADA -3 -3 : No es posible hacer check in con una tarjeta de débito.", respuesta);
+            Assert.Equal("1", host.Terminal.HostAnswer); // the read is closed (declined), else the next login fails
+        }
+
+        [Fact]
+        public void KeyInitLoadsTheHostKeyIntoTheTerminal()
+        {
+            // What opcpiniciallave does once logged in: the terminal's keys (CA1) go to the host
+            // (key init 60/0, input mode 9) and the key it answers is loaded into the terminal (CA2).
+            trnRequestValues rv = Peticion();
+            funcionesPinpad f = Sesion(rv);
+            f.setKeyInitDone(0);
+            f.actualizaLlaves(rv);
+            Assert.NotEqual("", host.Terminal.WorkingKey);
+            Assert.Matches("^! EX00032 [0-9A-F]{32}$", host.Terminal.LoadedKey);
+            Assert.Equal(1, f.getKeyInitDone());
         }
 
         [Fact]
