@@ -340,6 +340,43 @@ namespace SylaRixTests
         }
 
         [Fact]
+        public void GpayFramesItsMessageAndDecodesTheAnswer()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            string recibido = null;
+            Thread par = new Thread(() =>
+            {
+                using (TcpClient c = l.AcceptTcpClient())
+                {
+                    NetworkStream s = c.GetStream();
+                    byte[] b = new byte[9999];
+                    int n = 0;
+                    do n += s.Read(b, n, b.Length - n); while (n < 4 || n < int.Parse(Encoding.ASCII.GetString(b, 0, 4)));
+                    recibido = Encoding.ASCII.GetString(b, 0, n);
+                    string cuerpo = "|trn_id=77|trn_auth_code=A1B2|";
+                    byte[] r = Encoding.ASCII.GetBytes((cuerpo.Length + 4).ToString("D4") + cuerpo);
+                    s.Write(r, 0, r.Length);
+                }
+            });
+            par.Start();
+            GPAY g = new GPAY();
+            g.SetAttribute("HOST", "127.0.0.1");
+            g.SetAttribute("PORT", ((IPEndPoint)l.LocalEndpoint).Port);
+            Assert.Equal(0, g.TCP_Open());
+            g.SetString("trn_type_id", "60");
+            g.SetString("trn_amount", "100.00");
+            Assert.Equal(0, g.Execute());
+            par.Join();
+            l.Stop();
+            g.TCP_Close();
+            string esperado = "|trn_type_id=60|trn_amount=100.00|trn_orig_ter_id=T0000001|";
+            Assert.Equal((esperado.Length + 4).ToString("D4") + esperado, recibido);
+            Assert.Equal("77", g.GetString("trn_id"));
+            Assert.Equal("A1B2", g.GetString("trn_auth_code"));
+        }
+
+        [Fact]
         public void ReadsAndWritesTheConfiguration()
         {
             Caltazo caltazo = new Caltazo();
