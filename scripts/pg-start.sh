@@ -6,7 +6,7 @@ PGPORT=${PGPORT:-5432}
 PGDATA=${PGDATA:-/tmp/enterprise-pgdata}
 BIN=/usr/lib/postgresql/15/bin
 if pg_isready -h 127.0.0.1 -p "$PGPORT" -q 2>/dev/null; then exit 0; fi
-if [ ! -x "$BIN/initdb" ]; then apt-get install -y -q postgresql >/dev/null; fi
+if [ ! -x "$BIN/initdb" ]; then apt-get update -q >/dev/null; apt-get install -y -q postgresql >/dev/null; fi
 if [ ! -s "$PGDATA/PG_VERSION" ]; then
   mkdir -p "$PGDATA"; chown postgres:postgres "$PGDATA"
   echo postgres > /tmp/enterprise-pgpass; chown postgres /tmp/enterprise-pgpass
