@@ -6,4 +6,8 @@ bash stubs/SqlServer/start-postgres.sh
 export MONO_IOMAP=all
 # Native card-terminal stand-ins; the LD_PRELOAD shim lets Mono's SerialPort open a pseudo-terminal.
 bash stubs/PinpadTerminal/native/build.sh
-LD_PRELOAD=$PWD/stubs/PinpadTerminal/native/bin/libptyioctl.so dotnet test Enterprise.sln
+log=$(mktemp)
+LD_PRELOAD=$PWD/stubs/PinpadTerminal/native/bin/libptyioctl.so dotnet test Enterprise.sln 2>&1 | tee "$log"
+# One closing line for both test projects.
+awk '/^(Passed|Failed)!/ { for (i = 1; i <= NF; i++) { if ($i == "Passed:") p += $(i+1); if ($i == "Failed:") f += $(i+1) } }
+     END { printf "%d passed, %d failed\n", p, f }' "$log"
