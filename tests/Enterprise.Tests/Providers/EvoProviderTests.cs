@@ -64,7 +64,7 @@ public class EvoProviderTests : IDisposable
                 "T060S000" => $"trn_internal_respcode={(f["trn_amount"].EndsWith(".06") ? 6 : -1)}&trn_msg_host=Aprobada &trn_id={1000 + (int)decimal.Parse(f["trn_amount"], System.Globalization.CultureInfo.InvariantCulture)}&trn_auth_code=A{f["trn_amount"].Replace(".", "")}&trn_amount={f["trn_amount"]}",
                 "T120S000" or "PRINT" => $"trn_internal_respcode=-1&trn_msg_host={form} {f["trn_orig_id"]}&trn_id={f["trn_orig_id"]}",
                 "INIKEY" => $"trn_internal_respcode=-1&trn_msg_host=Llaves cargadas para {f["trn_usr_id"]}",
-                "SHOWCONF" => "ip=10.0.0.5&puerto=443&socketip=127.0.0.1&puertocom=COM4&usuario=relay-user",
+                "SHOWCONF" => "ip=127.0.0.5&puerto=443&socketip=127.0.0.1&puertocom=COM4&usuario=relay-user",
                 _ => $"ip={f["HOST"]}&puerto={f["PORT"]}&puertocom={f["puertoCom"]}&socketport={f["socketPort"]}"
             };
             var reply = Latin1.GetBytes($"|Respuesta={answer}|dcs_form={form}|");
@@ -135,12 +135,12 @@ public class EvoProviderTests : IDisposable
         Assert.Contains("Llaves cargadas para evo-user", keys.response);
 
         var shown = await provider.LeerConfiguracionStunnelAsync("44");
-        Assert.Equal(("10.0.0.5", "443", "4", "relay-user"), (shown.IP, shown.Puerto, shown.TerminalCOM, shown.Usuario));
+        Assert.Equal(("127.0.0.5", "443", "4", "relay-user"), (shown.IP, shown.Puerto, shown.TerminalCOM, shown.Usuario));
 
-        var update = new EvoPaymentConfig { IP = "10.9.9.9", Puerto = "8443", TerminalCOM = "3", SocketIP = "127.0.0.1", SocketPort = ((IPEndPoint)_relay.LocalEndpoint).Port.ToString() };
+        var update = new EvoPaymentConfig { IP = "127.9.9.9", Puerto = "8443", TerminalCOM = "3", SocketIP = "127.0.0.1", SocketPort = ((IPEndPoint)_relay.LocalEndpoint).Port.ToString() };
         var saved = await provider.GrabarConfiguracionStunnelAsync("44", update);
-        Assert.Equal(("10.9.9.9", "8443", "3"), (saved.IP, saved.Puerto, saved.TerminalCOM));
-        Assert.Contains(_received, p => p.StartsWith("dcs_form=UPDATECONF|HOST=10.9.9.9|PORT=8443|"));
+        Assert.Equal(("127.9.9.9", "8443", "3"), (saved.IP, saved.Puerto, saved.TerminalCOM));
+        Assert.Contains(_received, p => p.StartsWith("dcs_form=UPDATECONF|HOST=127.9.9.9|PORT=8443|"));
     }
 
     [Fact]
