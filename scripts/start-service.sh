@@ -6,8 +6,9 @@
 #   stubs/ClipApi (Clip pin-pad API) when it is in the tree,
 #   then the service itself on http://0.0.0.0:5222 (Ctrl+C stops it and the stand-ins started here).
 # Extra arguments go to the service (e.g. --Dashboard=false). Data (logs, installers) goes to
-# $JALSANIX_DATA (default /tmp/jalsanix-payments). Evo sales run in the provider's mock mode unless
-# EVO_ENABLE_MOCK=false (then they go to the relay configured for the POS).
+# $JALSANIX_DATA (default /tmp/jalsanix-payments). The service runs with its shipped settings; EVO_ENABLE_MOCK=true|false,
+# when given, sets EvoPayments:EnableMock, which only decides whether an Evo sale that asks for "isMock" is answered by
+# the provider's mock (otherwise it is refused); every other Evo sale goes to the relay configured for the POS.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 ART=${ART:-/tmp/art-service-run}
@@ -42,7 +43,7 @@ fi
 
 export RootDataPath="$DATA/"
 export DbPath="$DATA/db"
-export EvoPayments__EnableMock=${EVO_ENABLE_MOCK:-true}
+if [ -n "${EVO_ENABLE_MOCK:-}" ]; then export EvoPayments__EnableMock=$EVO_ENABLE_MOCK; fi
 # The content root is the program's folder (wwwroot beside it), as when it runs as a Windows service.
 dotnet "$ART/bin/Jalsanix.Payments.Service/debug/Jalsanix.Payments.Service.dll" \
   --contentRoot="$ART/bin/Jalsanix.Payments.Service/debug" --SeqEnabled=false --DataPath="$DATA/" --HealtChecksUrl=http://127.0.0.1:5222/health "$@"

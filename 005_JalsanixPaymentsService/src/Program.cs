@@ -26,6 +26,7 @@ using Jalsanix.Payments.Service.Audit;
 using Jalsanix.Payments.Service.Authentication;
 using Jalsanix.Payments.Service.Classes;
 using Jalsanix.Payments.Service.Filters;
+using Jalsanix.Payments.Service.Health;
 using Jalsanix.Payments.Service.Hubs;
 using Jalsanix.Payments.Service.Infrastructure;
 using Jalsanix.Payments.Service.Interfaces;
@@ -440,7 +441,7 @@ public class Program
         builder.Services.AddApplicationServices(builder.Configuration);
 
         builder.Services.AddScoped(typeof(Jalsanix.Payments.Service.Interfaces.IPaymentsService<,>), typeof(PaymentsService<,>));
-        builder.Services.AddHealthChecks();
+        builder.Services.AddHealthChecks().AddCheck<AppHealthCheck>("AppHealthCheck");
         // The same --Dashboard switch also controls whether the health UI is mapped further down.
         if (bool.Parse(args.FirstOrDefault(a => a.StartsWith("--Dashboard="))?.Split('=')[1] ?? "true") == true)
         {

@@ -2,8 +2,8 @@
 // (serial) and 013 PclPinpad (PCL over 012 / 016) drive. It answers their commands from its own
 // state: the card it is given to present, the keys loaded by key init / update, the BIN table,
 // the contactless flag, the text, vouchers and tickets printed, its version and a firmware
-// image. Command and token layouts are the ones the drivers build and parse
-// (shared/gaps/pinpads.md "Token layout"); the links (SerialLink, PclLink) only carry frames.
+// image. Command and token layouts are the ones the drivers build and parse; the links
+// (SerialLink, PclLink) only carry frames.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -135,6 +135,19 @@ public class DbPaymentsOperations(ILogger<DbPaymentsOperations> logger, IConfigu
                 }
             }
 
+            // The configuration form carries none of these: one left at the model's default keeps the value
+            // stored for the POS, or the template's for a new POS.
+            var stored = await ReadEvoConfigAsync(conn, pos) ?? await ReadEvoConfigAsync(conn, TemplatePos);
+            var model = new EvoPaymentConfig();
+            if (stored != null)
+            {
+                if (config.TunnelTimeout == model.TunnelTimeout) config.TunnelTimeout = stored.TunnelTimeout;
+                if (config.CtlsLabel == model.CtlsLabel) config.CtlsLabel = stored.CtlsLabel;
+                if (config.FirmaChip == model.FirmaChip) config.FirmaChip = stored.FirmaChip;
+                if (config.FirmaCtls == model.FirmaCtls) config.FirmaCtls = stored.FirmaCtls;
+                if (config.FirmaNormal == model.FirmaNormal) config.FirmaNormal = stored.FirmaNormal;
+            }
+
             const string sql = @"
 IF EXISTS (SELECT 1 FROM evo.EvoConfig WHERE Pos = @Pos)
     UPDATE evo.EvoConfig SET

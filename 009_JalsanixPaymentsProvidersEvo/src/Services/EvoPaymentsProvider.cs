@@ -797,7 +797,7 @@ namespace Jalsanix.Payments.Providers.Evo.Services
                 {
                     var connectTask = client.ConnectAsync(ip, port);
                     if (await Task.WhenAny(connectTask, Task.Delay(5000)) != connectTask)
-                        return "|trn_internal_respcode=504|trn_msg_host=Timeout Connecting";
+                        return "|Respuesta=trn_internal_respcode=504&trn_msg_host=Timeout Connecting|dcs_form=" + dcsForm + "|";
 
                     await connectTask;
 
@@ -834,7 +834,7 @@ namespace Jalsanix.Payments.Providers.Evo.Services
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Socket Error");
-                return "|trn_internal_respcode=500|trn_msg_host=" + ex.Message;
+                return "|Respuesta=trn_internal_respcode=500&trn_msg_host=" + ex.Message + "|dcs_form=" + dcsForm + "|";
             }
 
             return response;

@@ -67,6 +67,23 @@ namespace Configurators
         }
 
         [Fact]
+        public async Task GrabarConfiguracion_AfterEtiquetas_KeepsTheLabels()
+        {
+            using var sp = Services();
+            var app = await InitDbAsync(sp);
+            Assert.True(await app.SaveRemoteConfigAsync(new EvoPaymentConfig { POS = "50", SocketPort = "11050" }));
+            // FrmLabels: read the POS, set its labels, save it.
+            var labelled = await app.GetRemoteConfigAsync("50");
+            labelled.CtlsLabel = "@ctls50";
+            labelled.FirmaNormal = "FIRMA 50";
+            Assert.True(await app.SaveRemoteConfigAsync(labelled));
+            // FrmConfiguracion's Txb_A_Variables carries none of the labels.
+            Assert.True(await app.SaveRemoteConfigAsync(new EvoPaymentConfig { POS = "50", SocketPort = "11051" }));
+            var read = await app.GetRemoteConfigAsync("50");
+            Assert.Equal(("11051", "@ctls50", "FIRMA 50"), (read.SocketPort, read.CtlsLabel, read.FirmaNormal));
+        }
+
+        [Fact]
         public async Task Sale_ThroughTheRelay_IsApprovedAndListedInTheLog()
         {
             var relay = new TcpListener(IPAddress.Loopback, 0);

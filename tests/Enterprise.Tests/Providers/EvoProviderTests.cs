@@ -144,6 +144,22 @@ public class EvoProviderTests : IDisposable
     }
 
     [Fact]
+    public async Task A_refused_relay_connection_answers_500_with_the_socket_error()
+    {
+        using var scope = _db.Services.CreateScope();
+        var closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        var port = ((IPEndPoint)closed.LocalEndpoint).Port.ToString();
+        closed.Stop();
+        var db = scope.ServiceProvider.GetRequiredService<IDbPaymentsOperations>();
+        Assert.True(await db.SaveEvoConfigAsync("46", new EvoPaymentConfig { POS = "46", SocketIP = "127.0.0.1", SocketPort = port }));
+
+        var sale = await scope.ServiceProvider.GetRequiredService<IEvoPaymentsProvider>().SaleAsync(10m, 0m, "46", "cajero", "CTA-46");
+
+        Assert.Equal((500, "Connection refused"), (sale.trn_internal_respcode, sale.trn_msg_host));
+    }
+
+    [Fact]
     public async Task Mock_sale_needs_no_relay_and_follows_the_mock_command()
     {
         using var scope = _db.Services.CreateScope();

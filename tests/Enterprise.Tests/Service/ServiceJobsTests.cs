@@ -120,7 +120,7 @@ public class ServiceJobsTests(ServiceFixture f)
     [Fact]
     public async Task Public_docs_health_and_dashboards_answer()
     {
-        Assert.Equal(HttpStatusCode.OK, (await f.Client.GetAsync("/health")).StatusCode);
+        Assert.Contains("\"AppHealthCheck\":{", await f.Client.GetStringAsync("/health"));
         Assert.Equal(HttpStatusCode.OK, (await f.Client.GetAsync("/ping")).StatusCode);
         Assert.Contains("/api/v1/auth/login", await f.Client.GetStringAsync("/openapi/v1.json"));
         Assert.Equal(HttpStatusCode.OK, (await f.Client.GetAsync("/scalar/")).StatusCode);
