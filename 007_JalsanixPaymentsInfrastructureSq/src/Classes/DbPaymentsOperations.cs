@@ -115,29 +115,25 @@ public class DbPaymentsOperations(ILogger<DbPaymentsOperations> logger, IConfigu
             await using var conn = CreateConnection();
             await conn.OpenAsync();
 
-            await using (var check = new SqlCommand("SELECT COUNT(*) FROM evo.EvoConfig WHERE Pos = @Pos", conn))
+            var stored = await ReadEvoConfigAsync(conn, pos);
+            if (stored == null && pos != TemplatePos)
             {
-                check.Parameters.AddWithValue("@Pos", pos);
-                if ((int)(await check.ExecuteScalarAsync() ?? 0) == 0 && pos != TemplatePos)
+                stored = await ReadEvoConfigAsync(conn, TemplatePos);
+                if (stored != null)
                 {
-                    var template = await ReadEvoConfigAsync(conn, TemplatePos);
-                    if (template != null)
+                    foreach (var p in typeof(EvoPaymentConfig).GetProperties().Where(p => p.PropertyType == typeof(string) && p.Name != nameof(EvoPaymentConfig.POS)))
                     {
-                        foreach (var p in typeof(EvoPaymentConfig).GetProperties().Where(p => p.PropertyType == typeof(string) && p.Name != nameof(EvoPaymentConfig.POS)))
-                        {
-                            if (string.IsNullOrEmpty((string?)p.GetValue(config))) p.SetValue(config, p.GetValue(template));
-                        }
-                        // The template's secrets are stored encrypted: decrypt them so they are encrypted once below.
-                        config.Usuario = _encryptionService.Decrypt(config.Usuario);
-                        config.Contraseña = _encryptionService.Decrypt(config.Contraseña);
-                        config.Llave = _encryptionService.Decrypt(config.Llave);
+                        if (string.IsNullOrEmpty((string?)p.GetValue(config))) p.SetValue(config, p.GetValue(stored));
                     }
+                    // The template's secrets are stored encrypted: decrypt them so they are encrypted once below.
+                    config.Usuario = _encryptionService.Decrypt(config.Usuario);
+                    config.Contraseña = _encryptionService.Decrypt(config.Contraseña);
+                    config.Llave = _encryptionService.Decrypt(config.Llave);
                 }
             }
 
             // The configuration form carries none of these: one left at the model's default keeps the value
             // stored for the POS, or the template's for a new POS.
-            var stored = await ReadEvoConfigAsync(conn, pos) ?? await ReadEvoConfigAsync(conn, TemplatePos);
             var model = new EvoPaymentConfig();
             if (stored != null)
             {
