@@ -12,6 +12,7 @@ public partial class FrmBackendTester : Form
     private readonly ClipConfiguratorAppService _appService;
     private Guid? _currentPaymentId;
     private int _retryCount;
+    private bool _pollInProgress;
     private readonly string _configPath;
 
     public FrmBackendTester(BackendApiService apiService, ClipConfiguratorAppService appService, IConfiguration configuration)
@@ -288,12 +289,17 @@ public partial class FrmBackendTester : Form
     }
 
     /// <summary>
-    /// Timer ticks keep firing while a previous await is still pending, so a slow status call can
-    /// overlap the next tick; _retryCount counts ticks that started a request, not completed
-    /// responses.
+    /// Timer ticks keep firing while a previous await is still pending; a tick that arrives while a
+    /// previous one is still running returns at once. _retryCount counts ticks that started a
+    /// request, not completed responses.
     /// </summary>
     private async void TimerPolling_Tick(object sender, EventArgs e)
     {
+        if (_pollInProgress)
+        {
+            return;
+        }
+        _pollInProgress = true;
         try
         {
             if (!_currentPaymentId.HasValue)
@@ -361,6 +367,10 @@ public partial class FrmBackendTester : Form
             }
         }
         catch {}
+        finally
+        {
+            _pollInProgress = false;
+        }
     }
 
     private void DisplayJson(object obj)
