@@ -428,7 +428,10 @@ public class FrmConfiguracion : Form
 
             await LeerConfiguracionBDPdvAsync();
         }
-        catch { }
+        catch (Exception ex)
+        {
+            MessageBox.Show("Error al leer de base de datos: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        }
     }
 
     /// <summary>
@@ -777,8 +780,8 @@ public class FrmConfiguracion : Form
     }
 
     /// <summary>
-    /// Text fields are trimmed. If CvmLimit cannot be parsed in the current culture it becomes 0,
-    /// and the Debug checkbox is stored as 1 or 0.
+    /// Text fields are trimmed. If CvmLimit (in the current culture) or TunnelTimeout cannot be
+    /// parsed it becomes 0, and the Debug checkbox is stored as 1 or 0.
     /// </summary>
     private EvoPaymentConfig Txb_A_Variables()
     {
@@ -798,6 +801,7 @@ public class FrmConfiguracion : Form
             TerminalPesos = TxbTerminalPesos.Text.Trim(),
             Timeout = TxbTimeout.Text.Trim(),
             Puerto_Update = TxbPuertoUpdate.Text.Trim(),
+            TunnelTimeout = int.TryParse(TxbTunnelTimeout.Text, out var tunnelVal) ? tunnelVal : 0,
             Cashback = TxbCashback.Text.Trim(),
             Usuario = TxbUsuario.Text.Trim(),
             Contraseña = TxbContraseña.Text.Trim(),
