@@ -41,7 +41,7 @@ namespace Jalsanix.Payments.Configurator.Evo
                 TxbPOS.Text = local.Pos;
                 TxbCajero.Text = local.Employee;
 
-                TxbMonto.Text = "1.00";
+                TxbMonto.Text = 1.00m.ToString("0.00");
                 TxbPropina.Text = "0.00";
                 TxbNSeg.Text = "0";
                 ChkData.Checked = true;
@@ -264,8 +264,8 @@ namespace Jalsanix.Payments.Configurator.Evo
         {
             TextBox textBox = (TextBox)sender;
             // The separator comes from the current culture, matching decimal.Parse in
-            // BtnVenta_Click, which also uses the current culture. The "1.00" default set in
-            // OnLoad only parses where the separator is ".".
+            // BtnVenta_Click, which also uses the current culture. The default amount set in
+            // OnLoad is formatted with the current culture too.
             string decimalSeparator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
             
             if (char.IsDigit(e.KeyChar) || e.KeyChar == (char)Keys.Back)
