@@ -105,7 +105,7 @@ namespace Jalsanix.Payments.Configurator.Evo
             this.RootLayout.SuspendLayout();
             this.FiltersLayout.SuspendLayout();
             this.NudTop.BeginInit();
-            this.GridLogs.BeginInit();
+            ((System.ComponentModel.ISupportInitialize)this.GridLogs).BeginInit();
             this.BottomLayout.SuspendLayout();
             this.SuspendLayout();
 
@@ -404,7 +404,7 @@ namespace Jalsanix.Payments.Configurator.Evo
             this.FiltersLayout.ResumeLayout(false);
             this.FiltersLayout.PerformLayout();
             this.NudTop.EndInit();
-            this.GridLogs.EndInit();
+            ((System.ComponentModel.ISupportInitialize)this.GridLogs).EndInit();
             this.BottomLayout.ResumeLayout(false);
             this.BottomLayout.PerformLayout();
             this.ResumeLayout(false);
