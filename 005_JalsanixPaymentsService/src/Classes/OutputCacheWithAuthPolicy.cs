@@ -82,12 +82,19 @@ public class OutputCacheWithAuthPolicy : IOutputCachePolicy
 
 
     /// <summary>
-    /// No extra handling is needed when serving or storing responses. All decisions are made in
-    /// CacheRequestAsync.
+    /// No extra handling is needed when serving from the cache. Storage is limited to 200 responses
+    /// in ServeResponseAsync; the other decisions are made in CacheRequestAsync.
     /// </summary>
     public ValueTask ServeFromCacheAsync(OutputCacheContext context, CancellationToken cancellationToken)
         => ValueTask.CompletedTask;
 
     public ValueTask ServeResponseAsync(OutputCacheContext context, CancellationToken cancellationToken)
-        => ValueTask.CompletedTask;
+    {
+        if (context.HttpContext.Response.StatusCode != StatusCodes.Status200OK)
+        {
+            context.AllowCacheStorage = false;
+        }
+
+        return ValueTask.CompletedTask;
+    }
 }
