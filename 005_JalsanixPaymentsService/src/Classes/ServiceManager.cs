@@ -61,11 +61,20 @@ public class ServiceManager : IServiceManager
                 string output = service.StandardOutput.ReadToEnd();
                 string error = service.StandardError.ReadToEnd();
                 service.WaitForExit();
-                // Only text on standard error counts as a failure. A nonzero exit code with empty
-                // stderr still logs success.
+                // Text on standard error is logged. A nonzero exit code is a failure, and sc.exe
+                // writes its reason to standard output.
                 if (!string.IsNullOrEmpty(error))
                 {
                     _logger.LogCritical("Error: " + error);
+                }
+                if (service.ExitCode != 0)
+                {
+                    _logger.LogCritical("Error: " + output);
+                    if (closes)
+                    {
+                        Environment.Exit(service.ExitCode);
+                    }
+                    return;
                 }
             }
 
@@ -73,8 +82,8 @@ public class ServiceManager : IServiceManager
 
             if (closes)
             {
-                // Exit code 0 after a service action attempt, and 2 when the session is not
-                // interactive, so calling scripts can tell the two apart.
+                // Exit code 0 after a successful service action, sc.exe's own code after a failed
+                // one, and 2 when the session is not interactive, so calling scripts can tell them apart.
                 Environment.Exit(0);
             }
         }
@@ -99,7 +108,7 @@ public class ServiceManager : IServiceManager
     public void Start(string name, bool closes = true)
     {
         // Follows the same pattern as Install: it runs only when the session is interactive, and
-        // it logs "Started" even if sc.exe failed.
+        // it logs "Started" only if sc.exe succeeded.
         if (Environment.UserInteractive)
         {
             using (var service = new Process())
@@ -118,6 +127,15 @@ public class ServiceManager : IServiceManager
                 if (!string.IsNullOrEmpty(error))
                 {
                     _logger.LogCritical("Error: " + error);
+                }
+                if (service.ExitCode != 0)
+                {
+                    _logger.LogCritical("Error: " + output);
+                    if (closes)
+                    {
+                        Environment.Exit(service.ExitCode);
+                    }
+                    return;
                 }
             }
             _logger.LogInformation("Service Started.");
@@ -167,6 +185,15 @@ public class ServiceManager : IServiceManager
                 {
                     _logger.LogCritical("Error: " + error);
                 }
+                if (service.ExitCode != 0)
+                {
+                    _logger.LogCritical("Error: " + output);
+                    if (closes)
+                    {
+                        Environment.Exit(service.ExitCode);
+                    }
+                    return;
+                }
             }
             _logger.LogInformation("Service Stopped.");
             if (closes)
@@ -213,6 +240,15 @@ public class ServiceManager : IServiceManager
                 if (!string.IsNullOrEmpty(error))
                 {
                     _logger.LogCritical("Error: " + error);
+                }
+                if (service.ExitCode != 0)
+                {
+                    _logger.LogCritical("Error: " + output);
+                    if (closes)
+                    {
+                        Environment.Exit(service.ExitCode);
+                    }
+                    return;
                 }
             }
             _logger.LogInformation("Service Deleted.");
