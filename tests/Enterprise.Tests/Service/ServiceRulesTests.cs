@@ -50,6 +50,8 @@ public class ServiceRulesTests(ServiceFixture f)
         await admin.PutAsJsonAsync($"/api/v1/auth/users/{id}/role", new { role = "moderator" });
         var mod = f.NewClient((await f.LoginOkAsync(name, "PlainPass#1")).GetProperty("accessToken").GetString());
         Assert.Equal(HttpStatusCode.OK, (await mod.GetAsync("/api/v1/auth/users/1")).StatusCode);
+        // A moderator may not set an administrator's password.
+        Assert.Equal(HttpStatusCode.Forbidden, (await mod.PutAsJsonAsync("/api/v1/auth/users/1/password", new { newPassword = "TakenOver#1" })).StatusCode);
     }
 
     [Fact]

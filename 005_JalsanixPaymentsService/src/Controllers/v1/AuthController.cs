@@ -461,6 +461,14 @@ public class AuthController : ControllerBase
         if (!isSelf && !isPrivileged)
             return Forbid();
 
+        if (!isSelf && !User.IsInRole("admin") && !User.IsInRole("developer"))
+        {
+            var target = await _authService.GetUserById(userId);
+            var targetRole = target?.Role?.Trim().ToLowerInvariant();
+            if (targetRole == "moderator" || targetRole == "admin" || targetRole == "developer")
+                return Forbid();
+        }
+
         var requireCurrent = isSelf;
         return await ChangePasswordInternal(userId, request, requireCurrentPassword: requireCurrent);
     }
