@@ -112,7 +112,9 @@ public class ServiceJobsTests(ServiceFixture f)
         var client = f.NewClient(apiKey: true);
         // The update server offers only the running version: nothing to install.
         Assert.Equal(HttpStatusCode.NoContent, (await client.GetAsync("/api/v1/maintenance/update")).StatusCode);
-        Assert.Contains("User ID=postgres", await client.GetStringAsync("/api/v1/maintenance/conn"));
+        var conn = await client.GetStringAsync("/api/v1/maintenance/conn");
+        Assert.Contains("User ID=postgres", conn);
+        Assert.DoesNotContain("Password", conn);
         var reload = await client.PostAsync("/api/v1/maintenance/configuration", null);
         Assert.Contains("Configuration Reloaded!!", await reload.Content.ReadAsStringAsync());
     }

@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.OutputCaching;
 using Serilog;
 using System.IO;
+using Microsoft.Data.SqlClient;
 
 namespace Jalsanix.Payments.Service.Controllers.v1;
 
@@ -84,7 +85,9 @@ public class MaintenanceController : ControllerBase
     [ProducesResponseType(404)]
     public async Task<IActionResult> ReadConn()
     {
-        string conn = $"{_contextService.MsSqlConn.TrimEnd(';')};";
+        var connBuilder = new SqlConnectionStringBuilder(_contextService.MsSqlConn);
+        connBuilder.Remove("Password");
+        string conn = $"{connBuilder.ConnectionString.TrimEnd(';')};";
         if (conn is not null)
         {
             return Ok(conn);
