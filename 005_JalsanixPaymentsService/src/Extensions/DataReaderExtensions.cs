@@ -17,7 +17,7 @@ internal static class DataReaderExtensions
         }
     }
 
-    public static int ReadNullAsZeroInteger(this IDataReader reader, string fieldName, int returnData = 1)
+    public static int ReadNullAsZeroInteger(this IDataReader reader, string fieldName, int returnData = 0)
     {
         try
         {
