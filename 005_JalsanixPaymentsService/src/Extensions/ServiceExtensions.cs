@@ -8,7 +8,7 @@ public static class ServiceExtensions
         services.AddCors(options =>
         {
             options.AddPolicy("CorsPolicy", builder =>
-                builder.SetIsOriginAllowed(origin => true)
+                builder.WithOrigins(frontendOrigin)
                 .AllowAnyHeader()
                 .AllowAnyMethod()
                 .AllowCredentials()); // Required for SignalR
