@@ -31,7 +31,10 @@ public class SwaggerBasicAuthMiddleware
                 string password = decodedStringSplit[1];
 
 
-                if (username.Equals("swagger") && password.Equals("swagger"))
+                string? expectedUsername = _configuration["Swagger:Username"];
+                string? expectedPassword = _configuration["Swagger:Password"];
+                if (!string.IsNullOrEmpty(expectedUsername) && !string.IsNullOrEmpty(expectedPassword)
+                    && username.Equals(expectedUsername) && password.Equals(expectedPassword))
                 {
                     await next(context).ConfigureAwait(false);
                     return;
