@@ -78,8 +78,8 @@ public class DataEncryptionService : IDataEncryptionService
         }
         catch (Exception)
         {
-            // Fallback: return plain text if encryption fails
-            return plainText;
+            // Encryption failures are propagated to the caller
+            throw;
         }
     }
 
