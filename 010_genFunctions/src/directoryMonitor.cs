@@ -31,20 +31,26 @@ namespace genFunctions
             this.extDelegateProcessFile = processfiles;
         }
         /// <summary>
-        /// Both handlers run on watcher threads and touch _files without locking.
+        /// Both handlers run on watcher threads and lock _files while touching it.
         /// </summary>
         private void OnNewFile(Object source, FileSystemEventArgs e)
         {
-            if (!_files.Contains(e.Name))
+            lock (_files)
             {
-                _files.Add(e.Name);
-                // Throws if no delegate was set through doFileProcess.
-                extDelegateProcessFile.Invoke();
+                if (!_files.Contains(e.Name))
+                {
+                    _files.Add(e.Name);
+                    // Throws if no delegate was set through doFileProcess.
+                    extDelegateProcessFile.Invoke();
+                }
             }
         }
         private void onDeleteFile(Object source, FileSystemEventArgs e)
         {
-            _files.Remove(e.Name);
+            lock (_files)
+            {
+                _files.Remove(e.Name);
+            }
             extDelegateProcessFile.Invoke();
         }
         public bool moveFile(string destinationPath, string fileName)
@@ -63,7 +69,7 @@ namespace genFunctions
                     path = path + @"\";
                 }
 
-                if (File.Exists(destinationPath + fileName))
+                if (File.Exists(path + fileName) && File.Exists(destinationPath + fileName))
                 {
                     // An existing file at the destination is overwritten by deleting it first.
                     File.Delete(destinationPath + fileName);
@@ -123,6 +129,7 @@ namespace genFunctions
             }
             catch (Exception)
             {
+                throw;
             }
         }
         public void stop()
@@ -139,6 +146,8 @@ namespace genFunctions
         {
             try
             {
+                lock (_files)
+                {
                 _files.Clear();
 
                 string[] fileTypes = fileTypeFilter.Split('|');
@@ -152,6 +161,7 @@ namespace genFunctions
                             _files.Add(Path.GetFileName(fileName));
                         }
                     }
+                }
                 }
             }
             catch (Exception)
