@@ -225,6 +225,7 @@ namespace genFunctions
                 }
                 catch (SqlException ex1)
                 {
+                    _errorLog.logToDB = false;
                     _errorLog.log<int>(ex1.Message);
                     _errorLog.log<int>("Error - Connection.executeInsertQuery - Query: " + _query + " \nException: \n" + ex1.StackTrace.ToString());
                     return false;
@@ -347,12 +348,12 @@ namespace genFunctions
                     // is sent as text.
                     if (columnDataType != "int")
                     {
-                        indexFieldData = identificador.ToString();
+                        indexFieldData = identificador == null ? null : identificador.ToString();
                     }
                     else
                     {
                         // Values that are not integers are stored as 0 to fit an int column.
-                        indexFieldData = identificador.ToString().isInteger() ? identificador.ToString() : "0";
+                        indexFieldData = identificador != null && identificador.ToString().isInteger() ? identificador.ToString() : "0";
                     }
 
                     if (!_DAO.LogToDB(connData, indexFieldData, message)) { throw new CustomException("Could not insert in database log."); }
@@ -395,10 +396,9 @@ namespace genFunctions
             }
             public bool LogToDB(dbConnData connData, string indexID, string message)
             {
-                // The insert names no schema, so it resolves the table through the login's default
-                // schema, unlike createTable.
+                // The insert names the configured schema, like createTable.
                 string myQuery =
-                    "insert " + quoteName(connData.dbTableName) + " values (@indexID, @message, getdate())";
+                    "insert " + quoteName(connData.dbTableSchema) + "." + quoteName(connData.dbTableName) + " values (@indexID, @message, getdate())";
 
                 SqlParameter[] prms = new SqlParameter[]
                 {
