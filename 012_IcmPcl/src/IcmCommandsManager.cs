@@ -58,7 +58,7 @@ namespace IcmPcl
             // half-open session for the next command.
             if (!result)
             {
-                StopTcpCommunication();
+                pclManager.EndTCPCommunication();
             }
             return result;
         }
