@@ -43,9 +43,8 @@ namespace IcmPcl
         }
 
         /// <summary>
-        /// Big-endian length in bytesSize bytes, as in 300 over 2 bytes giving 0x01, 0x2C. Bytes
-        /// above 0x7F are not valid UTF-8 alone, so decoding them turns them into replacement
-        /// characters.
+        /// Big-endian length in bytesSize bytes, as in 300 over 2 bytes giving 0x01, 0x2C, each
+        /// byte kept as one character of the same value.
         /// </summary>
         public static string ByteStringLength(string data, int bytesSize)
         {
@@ -58,7 +57,7 @@ namespace IcmPcl
             }
             bytesData[bytesSize - 1] = (byte)(length % 256);
 
-            return Encoding.UTF8.GetString(bytesData, 0, bytesData.Length);
+            return new string(Array.ConvertAll(bytesData, b => (char)b));
         }
 
         /// <summary>
@@ -73,7 +72,8 @@ namespace IcmPcl
         {
             // Length as four hex digits turned into two raw bytes, so a length of 300 gives 0x01,
             // 0x2C.
-            return Encoding.UTF8.GetString(StringToByteArrayFastest(message.Length.ToString("X").PadLeft(4, '0')), 0, 2);
+            byte[] lengthBytes = StringToByteArrayFastest(message.Length.ToString("X").PadLeft(4, '0'));
+            return new string(new char[] { (char)lengthBytes[0], (char)lengthBytes[1] });
         }
 
         public static byte[] StringToByteArrayFastest(string hex)
