@@ -154,9 +154,8 @@ namespace IngenicoPCLPinPad.Pinpad
             if (capx.Equals("0"))
             {
                 response = "";
-                // The same variable receives both out values, so response holds whichever one the
-                // library assigns last.
-                if (!icm.CE4(settingIpPinpad, resp, out response, out response, B5, B6))
+                // The status message goes to statusMessage, so response holds the terminal reply.
+                if (!icm.CE4(settingIpPinpad, resp, out response, out statusMessage, B5, B6))
                 {
                     response = string.Empty;
                 }
@@ -264,12 +263,25 @@ namespace IngenicoPCLPinPad.Pinpad
                 if (manager != null)
                 {
                     string l_Q8, l_Q9, l_B2, l_B3, l_B4;
-                    // Q8, Q9 and the B tags are static fields. Here they keep whatever values the
-                    // last sendCE1 or sendCC1 left in them, because icm.CE1 alone does not refresh
-                    // them.
+                    // Q8, Q9 and the B tags are static fields. They are cleared here and refreshed
+                    // from a successful CE1 reply.
+                    Q8 = "";
+                    Q9 = "";
+                    B2 = "";
+                    B3 = "";
+                    B4 = "";
                     if (!icm.CE1(settingIpPinpad, completar(monto), completar(cash), Currency, transaccion, out response, out statusMessage))
                     {
                         response = string.Empty;
+                    }
+                    if (response.IndexOf("CE100") != -1)
+                    {
+                        Q8 = getToken(response, " Q8");
+                        Q9 = getToken(response, " Q9");
+                        B2 = getToken(response, " B2");
+                        B3 = getToken(response, " B3");
+                        B4 = getToken(response, " B4");
+                        input = getinput(response);
                     }
                     
 
@@ -1683,7 +1695,7 @@ namespace IngenicoPCLPinPad.Pinpad
                     return "   ";
                 }
             }
-            catch (IndexOutOfRangeException ioe)
+            catch (ArgumentOutOfRangeException ioe)
             {
                 return "25";
             }
@@ -2206,18 +2218,26 @@ namespace IngenicoPCLPinPad.Pinpad
                     lgactrx = "0" + transaccion.Length;
                 }
 
-                // An empty usuario makes field 12 a 7-space blank. tusuario is static, so the
-                // blank stays in place for every later voucher in the process.
+                // An empty usuario makes field 12 a 7-space blank. A non-empty usuario puts the
+                // label back in tusuario.
                 if (usuario.Equals(""))
                 {
                     lgPlazo = "07";
                     tusuario = "       ";
                 }
                 else
-                { lgPlazo = "08"; }
+                { lgPlazo = "08"; tusuario = "USUARIO "; }
 
                 // "07" is the length of "TOTAL $" for field 27.
                 tpropina = "0" + ttotal.Length;
+
+                comp1 = "CUBRIRE INCODICIONALMENTE ";
+                comp2 = "EL TOTAL DE ESTE PAGARE A ";
+                comp3 = "LA ORDEN DEL EMISOR SEGUN ";
+                comp4 = "CONTRATO DE DONDE DERIVA  ";
+                comp5 = "ESTA TARJETA Y DICHO PAGARE";
+                comp6 = "NEGOCIABLE UNICAMENTE CON ";
+                comp7 = "INSTITUCIONES BANCARIAS   ";
 
                 Console.WriteLine("13" + lgusuario + usuario);
                 // Only approved sales (with an authorisation code) print the full voucher. Entry
@@ -2270,13 +2290,13 @@ namespace IngenicoPCLPinPad.Pinpad
                                    "32" + lgTerin + terin +
                                    "33" + lglote + lote +
                                    "34" + lgtrn_id + trn_id +
-                                   "3500" + comp1 +
-                                   "3600" + comp2 +
-                                   "3700" + comp3 +
-                                   "3800" + comp4 +
-                                   "3900" + comp5 +
-                                   "4000" + comp6 +
-                                   "4100" + comp7 +
+                                   "3526" + comp1 +
+                                   "3626" + comp2 +
+                                   "3726" + comp3 +
+                                   "3826" + comp4 +
+                                   "3927" + comp5 +
+                                   "4026" + comp6 +
+                                   "4126" + comp7 +
                                    "42" + linea.Length + linea +
                                    "43" + arqc.Length + arqc + ETX;
                             }
@@ -2422,9 +2442,8 @@ namespace IngenicoPCLPinPad.Pinpad
 
                             string emptyc7, emptyc6, emptyc5, emptyc4, emptyc3, emptyc2, emptyc1;
                             emptyc7 = ""; emptyc6 = ""; emptyc5 = ""; emptyc4 = ""; emptyc3 = ""; emptyc2 = ""; emptyc1 = "";
-                            // The comp fields are static. Blanking them here also blanks the
-                            // legend text for every later voucher in the process, even one printed
-                            // with leyendas "1".
+                            // The comp fields are static. They are blanked here for this voucher
+                            // only, and the legend text is set again before each voucher is built.
                             comp7 = emptyc7; comp6 = emptyc6; comp5 = emptyc5; comp4 = emptyc4; comp3 = emptyc3; comp2 = emptyc2; comp1 = emptyc1;
                             if (propina.Length > 1 && arqc.Length > 0)
                             {
