@@ -422,8 +422,11 @@ namespace Pinpad
                 catch
                 {
                     System.Threading.Thread.Sleep(1000);
-                    this.ClosePort();
-                    sp.Dispose();
+                    if (sp != null)
+                    {
+                        this.ClosePort();
+                        sp.Dispose();
+                    }
                     return "20"; //Equipo sin Respuesta luego de enviar la trama
                 }
             }
@@ -441,11 +444,7 @@ namespace Pinpad
             {
                 sp.Write(this.comandoPinPad(6));
 
-                do
-                {
-                    lrc = LRC("CA2" + EX + ETX);
-
-                } while (lrc == 0);
+                lrc = LRC("CA2" + EX + ETX);
 
                 String pack = STX + "CA2" + EX + ETX + this.comandoPinPad(lrc);
                 System.Console.WriteLine(pack);
@@ -581,8 +580,11 @@ namespace Pinpad
             catch
             {
                 System.Threading.Thread.Sleep(1000);
-                this.ClosePort();
-                sp.Dispose();
+                if (sp != null)
+                {
+                    this.ClosePort();
+                    sp.Dispose();
+                }
                 return "97";
             }
         }
@@ -614,11 +616,7 @@ namespace Pinpad
                 );
                     sp.Write(this.comandoPinPad(6));
                     System.Threading.Thread.Sleep(1000);
-                    do
-                    {
-                        lrc = LRC("CA5" + ET + ETX);
-
-                    } while (lrc == 0);
+                    lrc = LRC("CA5" + ET + ETX);
 
                     String pack = STX + "CA5" + ET + ETX + this.comandoPinPad(lrc);
 
@@ -701,8 +699,11 @@ namespace Pinpad
                 catch
                 {
                     System.Threading.Thread.Sleep(1000);
-                    this.ClosePort();
-                    sp.Dispose();
+                    if (sp != null)
+                    {
+                        this.ClosePort();
+                        sp.Dispose();
+                    }
                     return "60";
                 }
 
@@ -857,7 +858,7 @@ namespace Pinpad
             String STX = this.comandoPinPad(2);
             string ETX = this.comandoPinPad(3);
 
-            int bin = 3;
+            int bin = LRC("CC003010000" + ETX);
             DateTime date = DateTime.Now;
             Dictionary<string, string> propiedades = new Dictionary<string, string>();
             string puerto = "";
@@ -905,8 +906,11 @@ namespace Pinpad
             {
                 resp = "";
                 System.Threading.Thread.Sleep(1000);
-                this.ClosePort();
-                sp.Dispose();
+                if (sp != null)
+                {
+                    this.ClosePort();
+                    sp.Dispose();
+                }
                 return "10";
             }
 
@@ -2424,6 +2428,7 @@ namespace Pinpad
                 else
                 {
                     tcv = "08";
+                    tusuario = "USUARIO ";
                 }
 
                 string ot = "";
@@ -2474,13 +2479,13 @@ namespace Pinpad
                                         "32" + dataLength19 + terin +
                                         "33" + dataLength9 + lote +
                                         "34" + dataLength20 + trn_id +
-                                        "3500" + comp1 +
-                                        "3600" + comp2 +
-                                        "3700" + comp3 +
-                                        "3800" + comp4 +
-                                        "3900" + comp5 +
-                                        "4000" + comp6 +
-                                        "4100" + comp7 +
+                                        "3526" + comp1 +
+                                        "3626" + comp2 +
+                                        "3726" + comp3 +
+                                        "3826" + comp4 +
+                                        "3927" + comp5 +
+                                        "4026" + comp6 +
+                                        "4126" + comp7 +
                                         "42" + linea.Length + linea + "43" + arqc.Length + arqc + ETX;
 
                             }
@@ -3101,8 +3106,11 @@ namespace Pinpad
             catch
             {
                 System.Threading.Thread.Sleep(1000);
-                this.ClosePort();
-                sp.Dispose();
+                if (sp != null)
+                {
+                    this.ClosePort();
+                    sp.Dispose();
+                }
 
             }
         }

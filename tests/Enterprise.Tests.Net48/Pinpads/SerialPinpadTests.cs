@@ -92,6 +92,16 @@ namespace Pinpads
                 "150.50", "", "PRUEBA/TARJETA", "T001", "1", "APROBADA", f.Terminal.Arqc, "7", "", "");
             Assert.Equal(vouchers + 1, f.Terminal.Vouchers.Count);
             Assert.StartsWith("HOTEL PRUEBA\nAV. UNO 1\nCDMX", f.Terminal.Vouchers.Last());
+
+            // With legends, each legend line is a field of its own, and the user label is back
+            // after a voucher printed without a user.
+            foreach (string usuario in new[] { "", "CAJERO" })
+                driver.Impresion(TerminalFixture.Ip, "HOTEL PRUEBA", "AV. UNO 1", "CDMX", "1234567", "T001", "VENTA", "CREDITO",
+                    usuario, "1111", "123456", "001", "000000000001", "0001", "CONSUMO", "150.50", "PROPINA", "10.00",
+                    "150.50", "SIN INTERESES", "PRUEBA/TARJETA", "T001", "1", "APROBADA", "0123456789ABCDEF", "7", "", "1");
+            string[] lines = f.Terminal.Vouchers.Last().Split('\n');
+            Assert.Contains("USUARIO ", lines);
+            Assert.Contains("CUBRIRE INCODICIONALMENTE ", lines);
         }
 
         /// <summary>
