@@ -202,7 +202,7 @@ namespace SylaRix
             trn_type_id = "";
             trn_usr_pss = "";
             trn_token_EX = "";
-            trn_token_ER = "";
+            trn_token_er = "";
             trn_orig_date = "";
             trn_orig_retrieval = "";
             trn_tmp_tgi_id = "";
