@@ -1596,7 +1596,7 @@ namespace SylaRix
             if (string.IsNullOrEmpty(requestValues.settingmer_id) || string.IsNullOrEmpty(requestValues.settingter_id))
             {
                 _errMessage.iError = -2;
-                _errMessage.sError = "Usuario sin privilegios para transaccionar, perfil inválido";
+                _errMessage.sError = "-2:Usuario sin privilegios para transaccionar, perfil inválido";
                 return false;
             }
             // A fresh funcionesPinpad runs the login and stays in myFuncs. Callers therefore
