@@ -555,10 +555,14 @@ namespace talnero
             FileStream fsIn = null;
 
             eventLog = new EventLog();
-            if (!EventLog.SourceExists("caltaZoService"))
+            try
             {
-                EventLog.CreateEventSource("caltaZoService", "Application");
+                if (!EventLog.SourceExists("caltaZoService"))
+                {
+                    EventLog.CreateEventSource("caltaZoService", "Application");
+                }
             }
+            catch (Exception) { }
             eventLog.Source = "caltaZoService";
             try
             {

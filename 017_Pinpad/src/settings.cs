@@ -173,13 +173,17 @@ namespace Pinpad
                 CryptoStream cs = null ;
                 FileStream fsInput = null ;                
                 eventLog = new System.Diagnostics.EventLog();
-                // Creating an event source needs administrative rights. This check runs outside
-                // the try, so an exception here reaches the caller.
-                if (!System.Diagnostics.EventLog.SourceExists("caltaZoService"))
+                // Creating an event source needs administrative rights; a failure there is ignored
+                // so the encryption still runs.
+                try
                 {
-                    System.Diagnostics.EventLog.CreateEventSource("caltaZoService",
-                        "Application");
+                    if (!System.Diagnostics.EventLog.SourceExists("caltaZoService"))
+                    {
+                        System.Diagnostics.EventLog.CreateEventSource("caltaZoService",
+                            "Application");
+                    }
                 }
+                catch (Exception) { }
                 eventLog.Source = "caltaZoService";
                 try
                 {                   
@@ -314,11 +318,15 @@ namespace Pinpad
                 if (eventLog == null)
                 {
                     eventLog = new System.Diagnostics.EventLog();
-                    if (!System.Diagnostics.EventLog.SourceExists("caltaZoService"))
+                    try
                     {
-                        System.Diagnostics.EventLog.CreateEventSource("caltaZoService",
-                            "Application");
+                        if (!System.Diagnostics.EventLog.SourceExists("caltaZoService"))
+                        {
+                            System.Diagnostics.EventLog.CreateEventSource("caltaZoService",
+                                "Application");
+                        }
                     }
+                    catch (Exception) { }
                     eventLog.Source = "caltaZoService";
                 }
 

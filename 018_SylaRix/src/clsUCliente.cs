@@ -218,10 +218,11 @@ namespace SylaRix
 
             nOper = xmlConCif.InnerText;
 
-            // An empty or "0" counter is left untouched and the method returns before
-            // re-encrypting, so the plain AppConfig.xml stays on disk in that case.
+            // An empty or "0" counter is left untouched; the file is re-encrypted before the
+            // method returns.
             if (nOper.Equals("") || nOper.Equals("0"))
             {
+                EncryptFile(filesPath + "\\AppConfig.xml", filesPath + "\\AppConfigEncryp.xml");
                 return;
             }
             // Throws on non-numeric text; the counter then stays unchanged and the plain file
@@ -1142,15 +1143,19 @@ namespace SylaRix
             FileStream inputFileStream = null;
             AesCryptoServiceProvider algorithm = null;
             // Creating an event source needs administrative rights when it does not yet exist;
-            // that call sits outside the try, so its failure reaches the caller.
+            // a failure there is ignored so the encryption still runs.
             eventLog = new System.Diagnostics.EventLog();
 
-            if (!EventLog.SourceExists("caltaZoService"))
+            try
             {
+                if (!EventLog.SourceExists("caltaZoService"))
+                {
 
-                EventLog.CreateEventSource(
-                    "caltaZoService", "Application");
+                    EventLog.CreateEventSource(
+                        "caltaZoService", "Application");
+                }
             }
+            catch (Exception) { }
             eventLog.Source = "caltaZoService";
 
             try
