@@ -220,7 +220,15 @@ namespace SylaRix
 
             // The secret is copied into an unmanaged BSTR and then into a managed string, so its
             // plain text exists in memory after this call.
-            return Marshal.PtrToStringBSTR(Marshal.SecureStringToBSTR(this.usr_password_old));
+            IntPtr bstr = Marshal.SecureStringToBSTR(this.usr_password_old);
+            try
+            {
+                return Marshal.PtrToStringBSTR(bstr);
+            }
+            finally
+            {
+                Marshal.ZeroFreeBSTR(bstr);
+            }
         }
 
         public void setImmutableStringToPassWd2(string immutableString)
