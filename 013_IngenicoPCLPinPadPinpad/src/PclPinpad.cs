@@ -2000,9 +2000,9 @@ namespace IngenicoPCLPinPad.Pinpad
         {
             string ETX = comandoPinPad(3);
             string STX = comandoPinPad(2);
-            string lgmerleg1 = "", lgmerleg2 = "", lgmerleg3 = "", lgafil = "", lgterex = "", lgusuario = "", lgauth_code = "", lgpropina = "", lgPlazo = "", lgTerin = "", lglote = "", lgrrn = "", lgrecibo = "", lgconsumoe = "",
-                lgconsumo = "", lgpropinae = "", lgtotal = "", lgcard_name = "", lgtipotrx = "", lgumsg = "", lgmsg = "", lgactrx = "", lgtrn_id = "", tpropina = "";
-            string Respoouch = "";
+            string lgmerleg1 = "", lgmerleg2 = "", lgmerleg3 = "", lgafil = "", lgterex = "", lgusuario = "", lgauth_code = "", lgpropina = "", lgtusuario = "", lgTerin = "", lglote = "", lgrrn = "", lgrecibo = "", lgconsumoe = "",
+                lgconsumo = "", lgpropinae = "", lgtotal = "", lgcard_name = "", lgtipotrx = "", lgumsg = "", lgmsg = "", lgactrx = "", lgtrn_id = "", lgttotal = "";
+            string RespVoucher = "";
             Dictionary<String, String> props;
             // This frame is built but never sent.
             string respImp = STX + "U0101" + ETX + comandoPinPad(86);
@@ -2020,7 +2020,7 @@ namespace IngenicoPCLPinPad.Pinpad
                 lgusuario = "";
                 lgauth_code = "";
                 lgpropina = "";
-                lgPlazo = "";
+                lgtusuario = "";
                 lgTerin = "";
                 lglote = "";
                 lgrrn = "";
@@ -2222,14 +2222,14 @@ namespace IngenicoPCLPinPad.Pinpad
                 // label back in tusuario.
                 if (usuario.Equals(""))
                 {
-                    lgPlazo = "07";
+                    lgtusuario = "07";
                     tusuario = "       ";
                 }
                 else
-                { lgPlazo = "08"; tusuario = "USUARIO "; }
+                { lgtusuario = "08"; tusuario = "USUARIO "; }
 
                 // "07" is the length of "TOTAL $" for field 27.
-                tpropina = "0" + ttotal.Length;
+                lgttotal = "0" + ttotal.Length;
 
                 comp1 = "CUBRIRE INCODICIONALMENTE ";
                 comp2 = "EL TOTAL DE ESTE PAGARE A ";
@@ -2253,10 +2253,10 @@ namespace IngenicoPCLPinPad.Pinpad
                         {
                             // The four frames differ only in whether tip fields 23 to 26 and the
                             // ARQC field 43 carry data. A tip of exactly one character matches
-                            // none of them, so Respoouch stays empty.
+                            // none of them, so RespVoucher stays empty.
                             if (propina.Length > 1 && arqc.Length > 0)
                             {
-                                Respoouch =
+                                RespVoucher =
                                    "U010101" + lgmerleg1 + merleg1 +
                                    "02" + lgmerleg2 + merleg2 +
                                    "03" + lgmerleg3 + merleg3 +
@@ -2268,7 +2268,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                    "09" + lgactrx + transaccion +
                                    "10" + "08" + "APROBADA" +
                                    "11" + lgtipotrx + proname +
-                                   "12" + lgPlazo + tusuario +
+                                   "12" + lgtusuario + tusuario +
                                    "13" + lgusuario + usuario +
                                    "14" + ttar.Length + ttar +
                                    "1501" + "%" + "16" + tast.Length + tast +
@@ -2282,7 +2282,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                    "24" + lgconsumo + consumo +
                                    "25" + lgpropinae + propinae +
                                    "26" + lgpropina + propina +
-                                   "27" + tpropina + ttotal +
+                                   "27" + lgttotal + ttotal +
                                    "28" + lgtotal + total +
                                    "29" + plazos.Length + plazos +
                                    "30" + linea.Length + linea +
@@ -2303,7 +2303,7 @@ namespace IngenicoPCLPinPad.Pinpad
                             if (propina.Length > 1 && arqc.Length == 0)
                             {
 
-                                Respoouch =
+                                RespVoucher =
                                      "U010101" + lgmerleg1 + merleg1 +
                                      "02" + lgmerleg2 + merleg2 +
                                      "03" + lgmerleg3 + merleg3 +
@@ -2315,7 +2315,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                      "09" + lgactrx + transaccion +
                                      "10" + "08" + "APROBADA" +
                                      "11" + lgtipotrx + proname +
-                                     "12" + lgPlazo + tusuario +
+                                     "12" + lgtusuario + tusuario +
                                      "13" + lgusuario + usuario +
                                      "14" + ttar.Length + ttar +
                                      "1501" + "%" + "16" + tast.Length + tast +
@@ -2329,7 +2329,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                      "24" + lgconsumo + consumo +
                                      "25" + lgpropinae + propinae +
                                      "26" + lgpropina + propina +
-                                     "27" + tpropina + ttotal +
+                                     "27" + lgttotal + ttotal +
                                      "28" + lgtotal + total +
                                      "29" + plazos.Length + plazos +
                                      "30" + linea.Length + linea +
@@ -2350,7 +2350,7 @@ namespace IngenicoPCLPinPad.Pinpad
                             if (propina.Length == 0 && arqc.Length > 0)
                             {
 
-                                Respoouch =
+                                RespVoucher =
                                     "U010101" + lgmerleg1 + merleg1 +
                                     "02" + lgmerleg2 + merleg2 +
                                     "03" + lgmerleg3 + merleg3 +
@@ -2362,7 +2362,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                     "09" + lgactrx + transaccion +
                                     "10" + "08" + "APROBADA" +
                                     "11" + lgtipotrx + proname +
-                                    "12" + lgPlazo + tusuario +
+                                    "12" + lgtusuario + tusuario +
                                     "13" + lgusuario + usuario +
                                     "14" + ttar.Length + ttar +
                                     "1501" + "%" + "16" + tast.Length + tast +
@@ -2372,7 +2372,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                     "20" + lglote + lote +
                                     "21" + lgrrn + rrn +
                                     "22" + lgrecibo + recibo +
-                                    "2301 2401 2501 2601 27" + tpropina + ttotal +
+                                    "2301 2401 2501 2601 27" + lgttotal + ttotal +
                                     "28" + lgtotal + total +
                                     "29" + plazos.Length + plazos +
                                     "30" + linea.Length + linea +
@@ -2393,7 +2393,7 @@ namespace IngenicoPCLPinPad.Pinpad
 
                             if (propina.Length == 0 && arqc.Length == 0)
                             {
-                                Respoouch =
+                                RespVoucher =
                                   "U010101" + lgmerleg1 + merleg1 +
                                     "02" + lgmerleg2 + merleg2 +
                                     "03" + lgmerleg3 + merleg3 +
@@ -2405,7 +2405,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                     "09" + lgactrx + transaccion +
                                     "10" + "08" + "APROBADA" +
                                     "11" + lgtipotrx + proname +
-                                    "12" + lgPlazo + tusuario +
+                                    "12" + lgtusuario + tusuario +
                                     "13" + lgusuario + usuario +
                                     "14" + ttar.Length + ttar +
                                     "1501" + "%" + "16" + tast.Length + tast +
@@ -2415,7 +2415,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                     "20" + lglote + lote +
                                     "21" + lgrrn + rrn +
                                     "22" + lgrecibo + recibo +
-                                    "2301 2401 2501 2601 27" + tpropina + ttotal +
+                                    "2301 2401 2501 2601 27" + lgttotal + ttotal +
                                     "28" + lgtotal + total +
                                     "29" + plazos.Length + plazos +
                                     "30" + linea.Length + linea +
@@ -2448,7 +2448,7 @@ namespace IngenicoPCLPinPad.Pinpad
                             if (propina.Length > 1 && arqc.Length > 0)
                             {
                                 comp1 = arqc;
-                                Respoouch =
+                                RespVoucher =
                                     "U010101" + lgmerleg1 + merleg1 +
                                     "02" + lgmerleg2 + merleg2 +
                                     "03" + lgmerleg3 + merleg3 +
@@ -2460,7 +2460,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                     "09" + lgactrx + transaccion +
                                     "10" + "08" + "APROBADA" +
                                     "11" + lgtipotrx + proname +
-                                    "12" + lgPlazo + tusuario +
+                                    "12" + lgtusuario + tusuario +
                                     "13" + lgusuario + usuario +
                                     "14" + ttar.Length + ttar +
                                     "1501" + "%" + "16" + tast.Length + tast +
@@ -2474,7 +2474,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                     "24" + lgconsumo + consumo +
                                     "25" + lgpropinae + propinae +
                                     "26" + lgpropina + propina +
-                                    "27" + tpropina + ttotal +
+                                    "27" + lgttotal + ttotal +
                                     "28" + lgtotal + total +
                                     "29" + plazos.Length + plazos +
                                     "30" + linea.Length + linea +
@@ -2493,7 +2493,7 @@ namespace IngenicoPCLPinPad.Pinpad
                             }
                             if (propina.Length > 1 && arqc.Length == 0)
                             {
-                                Respoouch =
+                                RespVoucher =
                                     "U010101" + lgmerleg1 + merleg1 +
                                     "02" + lgmerleg2 + merleg2 +
                                     "03" + lgmerleg3 + merleg3 +
@@ -2505,7 +2505,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                     "09" + lgactrx + transaccion +
                                     "10" + "08" + "APROBADA" +
                                     "11" + lgtipotrx + proname +
-                                    "12" + lgPlazo + tusuario +
+                                    "12" + lgtusuario + tusuario +
                                     "13" + lgusuario + usuario +
                                     "14" + ttar.Length + ttar +
                                     "1501" + "%" + "16" + tast.Length + tast +
@@ -2519,7 +2519,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                     "24" + lgconsumo + consumo +
                                     "25" + lgpropinae + propinae +
                                     "26" + lgpropina + propina +
-                                    "27" + tpropina + ttotal +
+                                    "27" + lgttotal + ttotal +
                                     "28" + lgtotal + total +
                                     "29" + plazos.Length + plazos +
                                     "30" + linea.Length + linea +
@@ -2540,7 +2540,7 @@ namespace IngenicoPCLPinPad.Pinpad
                             if (propina.Length == 0 && arqc.Length > 0)
                             {
                                 comp1 = arqc;
-                                Respoouch =
+                                RespVoucher =
                                    "U010101" + lgmerleg1 + merleg1 +
                                      "02" + lgmerleg2 + merleg2 +
                                      "03" + lgmerleg3 + merleg3 +
@@ -2552,7 +2552,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                      "09" + lgactrx + transaccion +
                                      "10" + "08" + "APROBADA" +
                                      "11" + lgtipotrx + proname +
-                                     "12" + lgPlazo + tusuario +
+                                     "12" + lgtusuario + tusuario +
                                      "13" + lgusuario + usuario +
                                      "14" + ttar.Length + ttar +
                                      "1501" + "%" + "16" + tast.Length + tast +
@@ -2562,7 +2562,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                      "20" + lglote + lote +
                                      "21" + lgrrn + rrn +
                                      "22" + lgrecibo + recibo +
-                                     "2301 2401 2501 2601 27" + tpropina + ttotal +
+                                     "2301 2401 2501 2601 27" + lgttotal + ttotal +
                                      "28" + lgtotal + total +
                                      "29" + plazos.Length + plazos +
                                      "30" + linea.Length + linea +
@@ -2583,7 +2583,7 @@ namespace IngenicoPCLPinPad.Pinpad
                             if (propina.Length == 0 && arqc.Length == 0)
                             {
 
-                                Respoouch =
+                                RespVoucher =
                                       "U010101" + lgmerleg1 + merleg1 +
                                      "02" + lgmerleg2 + merleg2 +
                                      "03" + lgmerleg3 + merleg3 +
@@ -2595,7 +2595,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                      "09" + lgactrx + transaccion +
                                      "10" + "08" + "APROBADA" +
                                      "11" + lgtipotrx + proname +
-                                     "12" + lgPlazo + tusuario +
+                                     "12" + lgtusuario + tusuario +
                                      "13" + lgusuario + usuario +
                                      "14" + ttar.Length + ttar +
                                      "1501" + "%" + "16" + tast.Length + tast +
@@ -2605,7 +2605,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                      "20" + lglote + lote +
                                      "21" + lgrrn + rrn +
                                      "22" + lgrecibo + recibo +
-                                     "2301 2401 2501 2601 27" + tpropina + ttotal +
+                                     "2301 2401 2501 2601 27" + lgttotal + ttotal +
                                      "28" + lgtotal + total +
                                      "29" + plazos.Length + plazos +
                                      "30" + linea.Length + linea +
@@ -2633,7 +2633,7 @@ namespace IngenicoPCLPinPad.Pinpad
                 {
                     if (propina.Length > 1 && arqc.Length > 0)
                     {
-                        Respoouch =
+                        RespVoucher =
                                "U010101" + lgmerleg1 + merleg1 +
                                 "02" + lgmerleg2 + merleg2 +
                                 "03" + lgmerleg3 + merleg3 +
@@ -2645,7 +2645,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                 "09" + lgactrx + transaccion +
                                 "10" + "08" + "APROBADA" +
                                 "11" + lgtipotrx + proname +
-                                "12" + lgPlazo + tusuario +
+                                "12" + lgtusuario + tusuario +
                                 "13" + lgusuario + usuario +
                                 "14" + ttar.Length + ttar +
                                 "1501" + "#" + "16" + tast.Length + tast +
@@ -2659,7 +2659,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                 "24" + lgconsumo + consumo +
                                 "25" + lgpropinae + propinae +
                                 "26" + lgpropina + propina +
-                                "27" + tpropina + ttotal +
+                                "27" + lgttotal + ttotal +
                                 "28" + lgtotal + total +
                                 "29" + plazos.Length + plazos +
                                 "30" + linea.Length + linea +
@@ -2679,7 +2679,7 @@ namespace IngenicoPCLPinPad.Pinpad
                     }
                     if (propina.Length > 1 && arqc.Length == 0)
                     {
-                        Respoouch =
+                        RespVoucher =
                             "U010101" + lgmerleg1 + merleg1 +
                                 "02" + lgmerleg2 + merleg2 +
                                 "03" + lgmerleg3 + merleg3 +
@@ -2691,7 +2691,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                 "09" + lgactrx + transaccion +
                                 "10" + "08" + "APROBADA" +
                                 "11" + lgtipotrx + proname +
-                                "12" + lgPlazo + tusuario +
+                                "12" + lgtusuario + tusuario +
                                 "13" + lgusuario + usuario +
                                 "14" + ttar.Length + ttar +
                                 "1501" + "#" + "16" + tast.Length + tast +
@@ -2705,7 +2705,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                 "24" + lgconsumo + consumo +
                                 "25" + lgpropinae + propinae +
                                 "26" + lgpropina + propina +
-                                "27" + tpropina + ttotal +
+                                "27" + lgttotal + ttotal +
                                 "28" + lgtotal + total +
                                 "29" + plazos.Length + plazos +
                                 "30" + linea.Length + linea +
@@ -2727,7 +2727,7 @@ namespace IngenicoPCLPinPad.Pinpad
                     if (propina.Length == 0 && arqc.Length > 0)
                     {
 
-                        Respoouch =
+                        RespVoucher =
                             "U010101" + lgmerleg1 + merleg1 +
                                 "02" + lgmerleg2 + merleg2 +
                                 "03" + lgmerleg3 + merleg3 +
@@ -2739,7 +2739,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                 "09" + lgactrx + transaccion +
                                 "10" + "08" + "APROBADA" +
                                 "11" + lgtipotrx + proname +
-                                "12" + lgPlazo + tusuario +
+                                "12" + lgtusuario + tusuario +
                                 "13" + lgusuario + usuario +
                                 "14" + ttar.Length + ttar +
                                 "1501" + "#" + "16" + tast.Length + tast +
@@ -2749,7 +2749,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                 "20" + lglote + lote +
                                 "21" + lgrrn + rrn +
                                 "22" + lgrecibo + recibo +
-                                "2301 2401 2501 2601 27" + tpropina + ttotal +
+                                "2301 2401 2501 2601 27" + lgttotal + ttotal +
                                 "28" + lgtotal + total +
                                 "29" + plazos.Length + plazos +
                                 "30" + linea.Length + linea +
@@ -2771,7 +2771,7 @@ namespace IngenicoPCLPinPad.Pinpad
                     if (propina.Length == 0 && arqc.Length == 0)
                     {
 
-                        Respoouch =
+                        RespVoucher =
                             "U010101" + lgmerleg1 + merleg1 +
                                 "02" + lgmerleg2 + merleg2 +
                                 "03" + lgmerleg3 + merleg3 +
@@ -2783,7 +2783,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                 "09" + lgactrx + transaccion +
                                 "10" + "08" + "APROBADA" +
                                 "11" + lgtipotrx + proname +
-                                "12" + lgPlazo + tusuario +
+                                "12" + lgtusuario + tusuario +
                                 "13" + lgusuario + usuario +
                                 "14" + ttar.Length + ttar +
                                 "1501" + "#" + "16" + tast.Length + tast +
@@ -2793,7 +2793,7 @@ namespace IngenicoPCLPinPad.Pinpad
                                 "20" + lglote + lote +
                                 "21" + lgrrn + rrn +
                                 "22" + lgrecibo + recibo +
-                                "2301 2401 2501 2601 27" + tpropina + ttotal +
+                                "2301 2401 2501 2601 27" + lgttotal + ttotal +
                                 "28" + lgtotal + total +
                                 "29" + plazos.Length + plazos +
                                 "30" + linea.Length + linea +
@@ -2828,7 +2828,7 @@ namespace IngenicoPCLPinPad.Pinpad
                         lgumsg = "0" + msg.Length;
                     }
 
-                    Respoouch =
+                    RespVoucher =
                         "U010101" + lgmerleg1 + merleg1 +
                         "02" + lgmerleg2 + merleg2 +
                         "03" + lgmerleg3 + merleg3 +
@@ -2847,7 +2847,7 @@ namespace IngenicoPCLPinPad.Pinpad
                 {
                     // The frame is sent as a custom command. Both its failure and any exception
                     // are ignored, so the caller gets no indication that printing failed.
-                    if (!icm.Custom(settingIpPinpad, Respoouch, out response, out statusMessage))
+                    if (!icm.Custom(settingIpPinpad, RespVoucher, out response, out statusMessage))
                     {
                         response = string.Empty;
                     }

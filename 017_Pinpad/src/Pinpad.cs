@@ -2415,24 +2415,24 @@ namespace Pinpad
                 else
                     transLength = "0" + transaccion.Length;
 
-                string tcv = "";
+                string tusuarioLength = "";
 
                 if (usuario.Equals(""))
                 {
 
 
-                    tcv = "07";
+                    tusuarioLength = "07";
                     tusuario = "       ";
 
                 }
                 else
                 {
-                    tcv = "08";
+                    tusuarioLength = "08";
                     tusuario = "USUARIO ";
                 }
 
-                string ot = "";
-                ot = "0" + ttotal.Length;
+                string ttotalLength = "";
+                ttotalLength = "0" + ttotal.Length;
                 System.Console.WriteLine("13" + dataLength6 + usuario);
 
                 if (auth_code.Length > 0)//aprobado
@@ -2456,7 +2456,7 @@ namespace Pinpad
                                         "10" + "08" + "APROBADA" +
                                         "11" + dataLength21 +
                                         proname +
-                                        "12" + tcv + tusuario +
+                                        "12" + tusuarioLength + tusuario +
                                         "13" + dataLength6 + usuario +
                                         "14" + ttar.Length + ttar +
                                         "15" + "01" + "%" +
@@ -2471,7 +2471,7 @@ namespace Pinpad
                                         "24" + dataLength13 + consumo +
                                         "25" + dataLength14 + propinae +
                                         "26" + dataLength15 + propina +
-                                        "27" + ot + ttotal +
+                                        "27" + ttotalLength + ttotal +
                                         "28" + dataLength16 + total +
                                         "29" + plazos.Length + plazos +
                                         "30" + linea.Length + linea +
@@ -2504,7 +2504,7 @@ namespace Pinpad
                                         "10" + "08" + "APROBADA" +
                                         "11" + dataLength21 +
                                         proname +
-                                        "12" + tcv + tusuario +
+                                        "12" + tusuarioLength + tusuario +
                                         "13" + dataLength6 + usuario +
                                         "14" + ttar.Length + ttar +
                                         "15" + "01" + "%" +
@@ -2519,7 +2519,7 @@ namespace Pinpad
                                         "24" + dataLength13 + consumo +
                                         "25" + dataLength14 + propinae +
                                         "26" + dataLength15 + propina +
-                                        "27" + ot + ttotal +
+                                        "27" + ttotalLength + ttotal +
                                         "28" + dataLength16 + total +
                                         "29" + plazos.Length + plazos +
                                         "30" + linea.Length + linea +
@@ -2553,7 +2553,7 @@ namespace Pinpad
                                         "10" + "08" + "APROBADA" +
                                         "11" + dataLength21 +
                                         proname +
-                                        "12" + tcv + tusuario +
+                                        "12" + tusuarioLength + tusuario +
                                         "13" + dataLength6 + usuario +
                                         "14" + ttar.Length + ttar +
                                         "15" + "01" + "%" +
@@ -2568,7 +2568,7 @@ namespace Pinpad
                                         "24" + "01 " + 
                                         "25" + "01 " + 
                                         "26" + "01 " + 
-                                        "27" + ot + ttotal +
+                                        "27" + ttotalLength + ttotal +
                                         "28" + dataLength16 + total +
                                         "29" + plazos.Length + plazos +
                                         "30" + linea.Length + linea +
@@ -2602,7 +2602,7 @@ namespace Pinpad
                                         "10" + "08" + "APROBADA" +
                                         "11" + dataLength21 +
                                         proname +
-                                        "12" + tcv + tusuario +
+                                        "12" + tusuarioLength + tusuario +
                                         "13" + dataLength6 + usuario +
                                         "14" + ttar.Length + ttar +
                                         "15" + "01" + "%" +
@@ -2617,7 +2617,7 @@ namespace Pinpad
                                         "24" + "01 " +
                                         "25" + "01 " +
                                         "26" + "01 " +
-                                        "27" + ot + ttotal +
+                                        "27" + ttotalLength + ttotal +
                                         "28" + dataLength16 + total +
                                         "29" + plazos.Length + plazos +
                                         "30" + linea.Length + linea +
@@ -2656,7 +2656,7 @@ namespace Pinpad
                                         "10" + "08" + "APROBADA" +
                                         "11" + dataLength21 +
                                         proname +
-                                        "12" + tcv + tusuario +
+                                        "12" + tusuarioLength + tusuario +
                                         "13" + dataLength6 + usuario +
                                         "14" + ttar.Length + ttar +
                                         "15" + "01" + "%" +
@@ -2671,7 +2671,7 @@ namespace Pinpad
                                         "24" + dataLength13 + consumo +
                                         "25" + dataLength14 + propinae +
                                         "26" + dataLength15 + propina +
-                                        "27" + ot + ttotal +
+                                        "27" + ttotalLength + ttotal +
                                         "28" + dataLength16 + total +
                                         "29" + plazos.Length + plazos +
                                         "30" + linea.Length + linea +
@@ -2704,7 +2704,7 @@ namespace Pinpad
                                         "10" + "08" + "APROBADA" +
                                         "11" + dataLength21 +
                                         proname +
-                                        "12" + tcv + tusuario +
+                                        "12" + tusuarioLength + tusuario +
                                         "13" + dataLength6 + usuario +
                                         "14" + ttar.Length + ttar +
                                         "15" + "01" + "%" +
@@ -2719,7 +2719,7 @@ namespace Pinpad
                                         "24" + dataLength13 + consumo +
                                         "25" + dataLength14 + propinae +
                                         "26" + dataLength15 + propina +
-                                        "27" + ot + ttotal +
+                                        "27" + ttotalLength + ttotal +
                                         "28" + dataLength16 + total +
                                         "29" + plazos.Length + plazos +
                                         "30" + linea.Length + linea +
@@ -2752,7 +2752,7 @@ namespace Pinpad
                                         "10" + "08" + "APROBADA" +
                                         "11" + dataLength21 +
                                         proname +
-                                        "12" + tcv + tusuario +
+                                        "12" + tusuarioLength + tusuario +
                                         "13" + dataLength6 + usuario +
                                         "14" + ttar.Length + ttar +
                                         "15" + "01" + "%" +
@@ -2767,7 +2767,7 @@ namespace Pinpad
                                         "24" + "01 " +
                                         "25" + "01 " +
                                         "26" + "01 " +
-                                        "27" + ot + ttotal +
+                                        "27" + ttotalLength + ttotal +
                                         "28" + dataLength16 + total +
                                         "29" + plazos.Length + plazos +
                                         "30" + linea.Length + linea +
@@ -2800,7 +2800,7 @@ namespace Pinpad
                                         "10" + "08" + "APROBADA" +
                                         "11" + dataLength21 +
                                         proname +
-                                        "12" + tcv + tusuario +
+                                        "12" + tusuarioLength + tusuario +
                                         "13" + dataLength6 + usuario +
                                         "14" + ttar.Length + ttar +
                                         "15" + "01" + "%" +
@@ -2815,7 +2815,7 @@ namespace Pinpad
                                         "24" + "01 " +
                                         "25" + "01 " +
                                         "26" + "01 " +
-                                        "27" + ot + ttotal +
+                                        "27" + ttotalLength + ttotal +
                                         "28" + dataLength16 + total +
                                         "29" + plazos.Length + plazos +
                                         "30" + linea.Length + linea +
@@ -2853,7 +2853,7 @@ namespace Pinpad
                                 "10" + "08" + "APROBADA" +
                                 "11" + dataLength21 +
                                 proname +
-                                "12" + tcv + tusuario +
+                                "12" + tusuarioLength + tusuario +
                                 "13" + dataLength6 + usuario +
                                 "14" + ttar.Length + ttar +
                                 "15" + "01" + "#" +
@@ -2868,7 +2868,7 @@ namespace Pinpad
                                 "24" + dataLength13 + consumo +
                                 "25" + dataLength14 + propinae +
                                 "26" + dataLength15 + propina +
-                                "27" + ot + ttotal +
+                                "27" + ttotalLength + ttotal +
                                 "28" + dataLength16 + total +
                                 "29" + plazos.Length + plazos +
                                 "30" + linea.Length + linea +
@@ -2900,7 +2900,7 @@ namespace Pinpad
                                 "10" + "08" + "APROBADA" +
                                 "11" + dataLength21 +
                                 proname +
-                                "12" + tcv + tusuario +
+                                "12" + tusuarioLength + tusuario +
                                 "13" + dataLength6 + usuario +
                                 "14" + ttar.Length + ttar +
                                 "15" + "01" + "#" +
@@ -2915,7 +2915,7 @@ namespace Pinpad
                                 "24" + dataLength13 + consumo +
                                 "25" + dataLength14 + propinae +
                                 "26" + dataLength15 + propina +
-                                "27" + ot + ttotal +
+                                "27" + ttotalLength + ttotal +
                                 "28" + dataLength16 + total +
                                 "29" + plazos.Length + plazos +
                                 "30" + linea.Length + linea +
@@ -2949,7 +2949,7 @@ namespace Pinpad
                                 "10" + "08" + "APROBADA" +
                                 "11" + dataLength21 +
                                 proname +
-                                "12" + tcv + tusuario +
+                                "12" + tusuarioLength + tusuario +
                                 "13" + dataLength6 + usuario +
                                 "14" + ttar.Length + ttar +
                                 "15" + "01" + "#" +
@@ -2964,7 +2964,7 @@ namespace Pinpad
                                 "24" + "01 " +
                                 "25" + "01 " +
                                 "26" + "01 " +
-                                "27" + ot + ttotal +
+                                "27" + ttotalLength + ttotal +
                                 "28" + dataLength16 + total +
                                 "29" + plazos.Length + plazos +
                                 "30" + linea.Length + linea +
@@ -2997,7 +2997,7 @@ namespace Pinpad
                                 "10" + "08" + "APROBADA" +
                                 "11" + dataLength21 +
                                 proname +
-                                "12" + tcv + tusuario +
+                                "12" + tusuarioLength + tusuario +
                                 "13" + dataLength6 + usuario +
                                 "14" + ttar.Length + ttar +
                                 "15" + "01" + "#" +
@@ -3012,7 +3012,7 @@ namespace Pinpad
                                 "24" + "01 " +
                                 "25" + "01 " +
                                 "26" + "01 " +
-                                "27" + ot + ttotal +
+                                "27" + ttotalLength + ttotal +
                                 "28" + dataLength16 + total +
                                 "29" + plazos.Length + plazos +
                                 "30" + linea.Length + linea +
