@@ -104,6 +104,6 @@ public class MaintenanceController : ControllerBase
         {
             configRoot.Reload();
         }        
-        return Ok(new u<string>("Configuration Reloaded!!"));
+        return Ok(new ValueResponse<string>("Configuration Reloaded!!"));
     }
 }

@@ -3,9 +3,9 @@ namespace Jalsanix.Payments.Service.Services;
 /// <summary>
 /// Minimal JSON envelope for a single value: { "value": ... }.
 /// </summary>
-public class u<T>
+public class ValueResponse<T>
 {
-    public u(T value)
+    public ValueResponse(T value)
     {
         Value = value;
     }
