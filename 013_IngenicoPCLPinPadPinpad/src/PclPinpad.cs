@@ -2231,14 +2231,6 @@ namespace IngenicoPCLPinPad.Pinpad
                 // "07" is the length of "TOTAL $" for field 27.
                 lgttotal = "0" + ttotal.Length;
 
-                comp1 = "CUBRIRE INCODICIONALMENTE ";
-                comp2 = "EL TOTAL DE ESTE PAGARE A ";
-                comp3 = "LA ORDEN DEL EMISOR SEGUN ";
-                comp4 = "CONTRATO DE DONDE DERIVA  ";
-                comp5 = "ESTA TARJETA Y DICHO PAGARE";
-                comp6 = "NEGOCIABLE UNICAMENTE CON ";
-                comp7 = "INSTITUCIONES BANCARIAS   ";
-
                 Console.WriteLine("13" + lgusuario + usuario);
                 // Only approved sales (with an authorisation code) print the full voucher. Entry
                 // modes 1, 3, 7 and 8 use '%' in field 15, and mode 2 uses '#'.
@@ -2442,9 +2434,9 @@ namespace IngenicoPCLPinPad.Pinpad
 
                             string emptyc7, emptyc6, emptyc5, emptyc4, emptyc3, emptyc2, emptyc1;
                             emptyc7 = ""; emptyc6 = ""; emptyc5 = ""; emptyc4 = ""; emptyc3 = ""; emptyc2 = ""; emptyc1 = "";
-                            // The comp fields are static. They are blanked here for this voucher
-                            // only, and the legend text is set again before each voucher is built.
-                            comp7 = emptyc7; comp6 = emptyc6; comp5 = emptyc5; comp4 = emptyc4; comp3 = emptyc3; comp2 = emptyc2; comp1 = emptyc1;
+                            // Blank local copies of the comp fields, so the static legend text stays
+                            // in place for later vouchers.
+                            string comp7 = emptyc7, comp6 = emptyc6, comp5 = emptyc5, comp4 = emptyc4, comp3 = emptyc3, comp2 = emptyc2, comp1 = emptyc1;
                             if (propina.Length > 1 && arqc.Length > 0)
                             {
                                 comp1 = arqc;
