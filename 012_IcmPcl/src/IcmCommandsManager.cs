@@ -1,5 +1,6 @@
 using IcmPcl.Strings;
 using System;
+using System.Linq;
 
 namespace IcmPcl
 {
@@ -217,14 +218,13 @@ namespace IcmPcl
         }
 
         /// <summary>
-        /// longitud and datos are not used; the message is built from the CA6 format with no
-        /// parameters.
+        /// One firmware packet: the CA9 format with longitud, followed by datos as raw bytes.
         /// </summary>
         public bool CA9(string settingIpPinpad, string longitud, byte[] datos, out string response, out string statusMessage)
         {
             StartCommunication(settingIpPinpad);
             statusMessage = Messages.ResourceManager.GetString("Error_Unexpected");
-            byte[] message = Utilities.CreateMessage(Command.CA6);
+            byte[] message = Utilities.CreateMessage(Command.CA9, longitud, "").Concat(datos).ToArray();
             bool returnValue = pclManager.SendCommand(message, out response, out statusMessage);
             StopTcpCommunication();
             return returnValue;

@@ -165,13 +165,15 @@ namespace IngenicoPCLPinPad.Pinpad
                     // 8-character key gives 16 bytes.
                     byte[] key = UE.GetBytes(ENDES);
 
-                    FileStream fsCrypt = new FileStream(outputFile, FileMode.Create);
+                    // The input opens first: Create truncates an existing output file, so a
+                    // missing input must fail before that. Each stream is closed on failure too.
+                    using FileStream fsIn = new FileStream(inputFile, FileMode.Open);
+
+                    using FileStream fsCrypt = new FileStream(outputFile, FileMode.Create);
 
                     RijndaelManaged RMCrypto = new RijndaelManaged();
 
-                    CryptoStream cs = new CryptoStream(fsCrypt, RMCrypto.CreateEncryptor(key, key), CryptoStreamMode.Write);
-
-                    FileStream fsIn = new FileStream(inputFile, FileMode.Open);
+                    using CryptoStream cs = new CryptoStream(fsCrypt, RMCrypto.CreateEncryptor(key, key), CryptoStreamMode.Write);
 
                     int data;
                     while ((data = fsIn.ReadByte()) != -1)
@@ -209,13 +211,13 @@ namespace IngenicoPCLPinPad.Pinpad
                     UnicodeEncoding UE = new UnicodeEncoding();
                     byte[] key = UE.GetBytes(ENDES);
 
-                    FileStream fsCrypt = new FileStream(inputFile, FileMode.Open);
+                    using FileStream fsCrypt = new FileStream(inputFile, FileMode.Open);
 
                     RijndaelManaged RMCrypto = new RijndaelManaged();
 
-                    CryptoStream cs = new CryptoStream(fsCrypt, RMCrypto.CreateDecryptor(key, key), CryptoStreamMode.Read);
+                    using CryptoStream cs = new CryptoStream(fsCrypt, RMCrypto.CreateDecryptor(key, key), CryptoStreamMode.Read);
 
-                    FileStream fsOut = new FileStream(outputFile, FileMode.Create);
+                    using FileStream fsOut = new FileStream(outputFile, FileMode.Create);
 
                     int data;
                     while ((data = cs.ReadByte()) != -1)
@@ -228,6 +230,13 @@ namespace IngenicoPCLPinPad.Pinpad
 
                 }
 
+            }
+            catch (CryptographicException)
+            {
+                // A wrong key or damaged file leaves a partial plain copy: it is deleted, so it is
+                // neither read nor encrypted back over the good file.
+                File.Delete(outputFile);
+                throw;
             }
             catch (IOException)
             {
@@ -243,11 +252,11 @@ namespace IngenicoPCLPinPad.Pinpad
             bool result = true;
             string path = filesPath;
 
-            // Decryption runs before validation, so it uses xmlFile exactly as it is set.
-            DecryptFile(path + "\\" + "AppConfigEncryp.xml", path + "\\" + xmlFile);
-    
             try
             {
+                // Decryption runs before validation, so it uses xmlFile exactly as it is set; a
+                // failure there also returns false.
+                DecryptFile(path + "\\" + "AppConfigEncryp.xml", path + "\\" + xmlFile);
                 validateParameters();
                 // Null or empty values skip the write entirely.
                 if (valor != null & valor != "")

@@ -196,11 +196,12 @@ namespace Pinpad
                         // 16-byte default block. Only an 8-character key passes both checks; other
                         // lengths throw and end in the catch below.
                         byte[] pass = new UnicodeEncoding().GetBytes(key );
-                        // Create truncates an existing output file.
+                        // The input opens first: Create truncates an existing output file, so a
+                        // missing input must fail before that.
+                        fsInput = new FileStream(inputFile, FileMode.Open);
                         fsOutput = new FileStream(outputFile, FileMode.Create);
                         RMCrypto = new RijndaelManaged();
                         cs = new CryptoStream(fsOutput, RMCrypto.CreateEncryptor(pass, pass), CryptoStreamMode.Write);
-                        fsInput = new FileStream(inputFile, FileMode.Open);
                         int data;
                         while ((data = fsInput.ReadByte()) != -1)
                         {
@@ -306,7 +307,7 @@ namespace Pinpad
         /// <summary>
         /// Reverses EncryptFile with the same key and IV and leaves inputFile in place. A wrong key
         /// or damaged file usually surfaces as a CryptographicException on the last block, which is
-        /// only logged.
+        /// logged; the partial plain file is then deleted, so it is neither read nor encrypted back.
         /// </summary>
         public static void DecryptFile(string inputFile, string outputFile)
         {
@@ -340,8 +341,8 @@ namespace Pinpad
                         fsInput = new FileStream(inputFile, FileMode.Open);
                         RMCrypto = new RijndaelManaged();
                         cs = new CryptoStream(fsInput, RMCrypto.CreateDecryptor(pass, pass), CryptoStreamMode.Read);
-                        // Create empties an existing plain file before reading starts, so a failed
-                        // decryption leaves it partial or empty.
+                        // Create empties an existing plain file before reading starts; the catch
+                        // blocks delete it again when decryption fails.
                         fsOutput = new FileStream(outputFile, FileMode.Create);
                         int data;
                         while ((data = cs.ReadByte()) != -1)
@@ -375,10 +376,20 @@ namespace Pinpad
                 }
                 catch (IOException a)
                 {
+                    if (fsOutput != null)
+                    {
+                        fsOutput.Close();
+                        File.Delete(outputFile);
+                    }
                     eventLog.WriteEntry("Desencryption failed!", EventLogEntryType.Error);
                 }
                 catch (Exception b)
                 {
+                    if (fsOutput != null)
+                    {
+                        fsOutput.Close();
+                        File.Delete(outputFile);
+                    }
                     eventLog.WriteEntry("Desencryption failed!", EventLogEntryType.Error);
                 }
 

@@ -29,11 +29,11 @@ internal static class DataReaderExtensions
         }
     }
 
-    public static int ReadNullAsZeroDecimal(this IDataReader reader, string fieldName, int returnData = 0)
+    public static decimal ReadNullAsZeroDecimal(this IDataReader reader, string fieldName, decimal returnData = 0)
     {
         try
         {
-            return reader[fieldName] is DBNull ? returnData : Conversions.ToInteger(reader[fieldName]);
+            return reader[fieldName] is DBNull ? returnData : Conversions.ToDecimal(reader[fieldName]);
         }
         catch (Exception ex)
         {

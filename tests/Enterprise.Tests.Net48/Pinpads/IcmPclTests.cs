@@ -77,6 +77,9 @@ namespace Pinpads
             Assert.True(icm.PrintTicket("127.0.0.1", new[] { "uno", "dos" }, out command));
             Assert.Equal(new[] { "uno", "dos" }, pcl.sent.GetRange(2, 2).ToArray());
 
+            Assert.True(icm.CA9("127.0.0.1", "03", Encoding.ASCII.GetBytes("ABC"), out response, out status));
+            Assert.Equal("CA903ABC", pcl.sent[4]);
+
             pcl.serverUp = false;
             Exception e = Assert.Throws<Exception>(() => icm.CA8("127.0.0.1", out response, out status));
             Assert.Equal("Error al iniciar bridge con Pinpad", e.Message);

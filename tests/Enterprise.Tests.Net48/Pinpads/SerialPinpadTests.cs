@@ -62,6 +62,29 @@ namespace Pinpads
         }
 
         [Fact]
+        public void FailedSettingsWritesKeepTheStoredSettings()
+        {
+            string encrypted = Path.Combine(f.Dir, "AppConfigEncryp.xml");
+            // Without a plain file name the write fails and the encrypted copy stays whole.
+            Assert.False(new Pinpad.settings().Set("capX", "1"));
+            Assert.Equal("1", new Pinpad.settings().Get("capX"));
+
+            // Over a damaged copy the write fails too, and leaves that copy as it was.
+            byte[] stored = File.ReadAllBytes(encrypted);
+            byte[] damaged = stored.Take(stored.Length - 8).ToArray();
+            File.WriteAllBytes(encrypted, damaged);
+            try
+            {
+                Assert.False(new Pinpad.settings { xmlFile = "AppConfig.xml" }.Set("capX", "0"));
+                Assert.Equal(damaged, File.ReadAllBytes(encrypted));
+            }
+            finally
+            {
+                File.WriteAllBytes(encrypted, stored);
+            }
+        }
+
+        [Fact]
         public void ContactlessOnOff()
         {
             IPinpad pinpad = driver;

@@ -22,7 +22,8 @@ namespace Pinpads
         public readonly SerialLink Serial;
         public readonly PclLink Pcl;
         readonly string[] hostArgs = Environment.GetCommandLineArgs();
-        readonly string dir = Path.Combine(Path.GetTempPath(), "pinpads-" + Guid.NewGuid().ToString("N"));
+        /// <summary>The program folder, which holds the settings files.</summary>
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "pinpads-" + Guid.NewGuid().ToString("N"));
 
         [DllImport("__Internal")]
         static extern int mono_runtime_set_main_args(int argc, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr)] string[] argv);
@@ -37,11 +38,11 @@ namespace Pinpads
             foreach (string lib in new[] { "libPCLService.so", "libPclUtilities.so" })
                 Assert.NotEqual(IntPtr.Zero, dlopen(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, lib), 0x102));
 
-            Directory.CreateDirectory(Path.Combine(dir, "caltaZo"));
+            Directory.CreateDirectory(Path.Combine(Dir, "caltaZo"));
             foreach (string file in Files)
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(dir, file));
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(Dir, file));
             string[] args = (string[])hostArgs.Clone();
-            args[0] = Path.Combine(dir, "SylaRix.exe");
+            args[0] = Path.Combine(Dir, "SylaRix.exe");
             mono_runtime_set_main_args(args.Length, args);
 
             Serial = new SerialLink(Terminal);
@@ -63,7 +64,7 @@ namespace Pinpads
             Pcl.Dispose();
             Serial.Dispose();
             mono_runtime_set_main_args(hostArgs.Length, hostArgs);
-            Directory.Delete(dir, true);
+            Directory.Delete(Dir, true);
         }
     }
 
